@@ -1,0 +1,7 @@
+namespace C1.Data
+{
+    /// <summary>
+    /// Raised by CreateUniqueName for each name it proposes to use.
+    /// </summary>
+    internal delegate void NameConflictEventHandler(object sender, NameConflictEventArgs e);
+}

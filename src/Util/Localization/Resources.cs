@@ -1,0 +1,81 @@
+namespace C1.Util.Localization
+{
+    using System;
+
+    /// <summary>
+    /// Represents a localizable description.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.All & ~AttributeTargets.GenericParameter)]
+    internal class LocalizedDescriptionAttribute : System.ComponentModel.DescriptionAttribute
+    {
+        /// <summary>
+        /// Holds the lookup key until the first read of Description; null means the lookup has
+        /// already run.
+        /// </summary>
+        private string __Key;
+
+        public LocalizedDescriptionAttribute(string key)
+        {
+            __Key = key;
+            // The key doubles as the fallback description until a lookup succeeds.
+            DescriptionValue = key;
+        }
+
+        public LocalizedDescriptionAttribute(string key, string description)
+        {
+            __Key = key;
+            DescriptionValue = description;
+        }
+
+        /// <summary>
+        /// Gets the localized description.
+        /// </summary>
+        public override string Description
+        {
+            get
+            {
+                if (__Key != null)
+                {
+                    string value = Localizer.GetString(__Key);
+                    if (value != null)
+                    {
+                        DescriptionValue = value;
+                    }
+                    // Cleared even when no translation is found, so the lookup runs at most once
+                    // per instance and a miss keeps the fallback text.
+                    __Key = null;
+                }
+                return base.Description;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Represents a localizable category.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.All & ~AttributeTargets.GenericParameter)]
+    internal class LocalizedCategoryAttribute : System.ComponentModel.CategoryAttribute
+    {
+        private string category;
+
+        public LocalizedCategoryAttribute(string name) : base(name)
+        {
+        }
+
+        protected override string GetLocalizedString(string value)
+        {
+            // The first result is cached and returned for every later value, whatever value is
+            // passed.
+            if (category != null)
+            {
+                return category;
+            }
+            category = Localizer.GetCategory(value);
+            if (category == null)
+            {
+                category = value;
+            }
+            return category;
+        }
+    }
+}
