@@ -36,8 +36,9 @@ namespace C1.Util.Localization
             {
                 if (__Key != null)
                 {
+                    // GetString hands the key back when it has no translation.
                     string value = Localizer.GetString(__Key);
-                    if (value != null)
+                    if (value != null && value != __Key)
                     {
                         DescriptionValue = value;
                     }
