@@ -36,6 +36,8 @@ if ! odbcinst -q -d -n "PostgreSQL Unicode" >/dev/null 2>&1; then
   odbcinst -i -d -f /usr/share/psqlodbc/odbcinst.ini.template
 fi
 odbcinst -q -d -n "PostgreSQL Unicode" >/dev/null
+# The driver template logs every connection to /tmp; the tests need no logs.
+sed -i "s/^CommLog=1/CommLog=0/" /etc/odbcinst.ini
 
 # Mono's System.Data.Odbc calls odbc32.dll; /etc/mono/config maps it to unixODBC's libodbc.so.2.
 if ! grep -q 'dll="i:odbc32.dll"' /etc/mono/config; then

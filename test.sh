@@ -3,7 +3,8 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 export DOTNET_CLI_TELEMETRY_OPTOUT=1 DOTNET_NOLOGO=1 DOTNET_SKIP_FIRST_TIME_EXPERIENCE=1
-export BACKEND_ODBC="${BACKEND_ODBC:-Driver={PostgreSQL Unicode};Server=localhost;Port=5432;Database=backend;Uid=backend;Pwd=backend}"
+default_odbc='Driver={PostgreSQL Unicode};Server=localhost;Port=5432;Database=backend;Uid=backend;Pwd=backend'
+export BACKEND_ODBC="${BACKEND_ODBC:-$default_odbc}"
 
 bash setup.sh
 dotnet build tests/C1.Data.Tests/C1.Data.Tests.csproj -nologo -v minimal </dev/null
