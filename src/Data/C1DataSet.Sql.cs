@@ -246,6 +246,7 @@ namespace C1.Data
 		private void UpdateNow()
 		{
 			EnsureStructure();
+			EndEdits();
 			DiagramSession s = Session;
 			DataSetEventStatusEnum status = schemaDef.RaiseBeforeUpdate(DefName, s);
 			Exception error = null;
@@ -274,6 +275,17 @@ namespace C1.Data
 			schemaDef.RaiseAfterUpdate(DefName, s, status, error);
 			if (error != null && !RaiseError(UpdateError, error))
 				throw error;
+		}
+
+		/// <summary>
+		/// Ends the edits in progress, so that they are written too.
+		/// </summary>
+		private void EndEdits()
+		{
+			foreach (C1DataTable t in tables)
+				foreach (DataRow r in t.DataTable.Rows)
+					if (r.HasVersion(DataRowVersion.Proposed))
+						r.EndEdit();
 		}
 
 		private void UpdateRows(DiagramSession s, C1DataTable t, DataViewRowState states, ArrayList connections)
