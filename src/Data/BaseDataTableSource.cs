@@ -29,6 +29,7 @@ namespace C1.Data
 			navigator.UpdatingLeavingRow = delegate {return UpdateLeavingRow;};
 			navigator.UpdateError = OnUpdateError;
 			navigator.PositionChanged = OnPositionChanged;
+			navigator.GetChildRows = OnGetChildRows;
 		}
 
 		/// <summary>
@@ -175,14 +176,20 @@ namespace C1.Data
 			return e.Handled;
 		}
 
+		/// <summary>
+		/// Called with the child rows of a row through a relation, when a list bound through the
+		/// relation is built; the list may be replaced.
+		/// </summary>
 		protected virtual void OnGetChildRows(C1DataRow row, ref ArrayList list, string relationName)
 		{
-			throw new NotImplementedException();
 		}
 
+		/// <summary>
+		/// May name the parent row of a row through a relation; null leaves it to the data set.
+		/// </summary>
 		protected virtual C1DataRow OnGetParentRow(C1DataRow row, string relationName)
 		{
-			throw new NotImplementedException();
+			return null;
 		}
 	}
 }

@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.ComponentModel;
 using System.Data;
 using System.Windows.Forms;
 
@@ -11,6 +13,7 @@ namespace C1.Data
 	internal class RowNavigator
 	{
 		internal delegate bool ErrorHandler(Exception ex);
+		internal delegate void ChildRowsHandler(C1DataRow row, ref ArrayList list, string relationName);
 
 		private BindingContext context = new BindingContext();
 		private DataView list;
@@ -33,6 +36,13 @@ namespace C1.Data
 		/// </summary>
 		internal Action<int> PositionChanged;
 
+		/// <summary>
+		/// May replace the child rows of the current row through a relation.
+		/// </summary>
+		internal ChildRowsHandler GetChildRows;
+
+		private Hashtable childLists = new Hashtable();
+
 		internal DataView List {get {return list;}}
 		internal CurrencyManager Manager {get {return manager;}}
 
@@ -44,6 +54,7 @@ namespace C1.Data
 			list = newList;
 			manager = list == null ? null : (CurrencyManager)context[list];
 			currentRow = null;
+			childLists.Clear();
 			if (manager != null)
 			{
 				manager.PositionChanged += OnPositionChanged;
@@ -56,7 +67,79 @@ namespace C1.Data
 		/// </summary>
 		internal CurrencyManager Related(string dataMember)
 		{
-			return list == null ? null : (CurrencyManager)context[list, dataMember];
+			if (list == null)
+				return null;
+			if (!list.Table.ChildRelations.Contains(dataMember))
+				return (CurrencyManager)context[list, dataMember];
+			ChildRowList children = (ChildRowList)childLists[dataMember];
+			if (children == null)
+			{
+				childLists[dataMember] = children = new ChildRowList(this, list.Table.ChildRelations[dataMember]);
+				manager.CurrentChanged += delegate {children.Refresh();};
+				children.Refresh();
+			}
+			return children.Manager;
+		}
+
+		/// <summary>
+		/// The child rows of the current row through a relation: the data set's, or those a
+		/// GetChildRows handler gives.
+		/// </summary>
+		private class ChildRowList : ArrayList, ITypedList
+		{
+			private RowNavigator master;
+			private DataRelation relation;
+			private DataView childView;
+			private CurrencyManager manager;
+
+			internal ChildRowList(RowNavigator master, DataRelation relation)
+			{
+				this.master = master;
+				this.relation = relation;
+				childView = new DataView(relation.ChildTable);
+				childView.ListChanged += delegate {Refresh();};
+				master.list.ListChanged += delegate(object sender, ListChangedEventArgs e)
+				{
+					if (e.ListChangedType == ListChangedType.Reset)
+						Refresh();
+				};
+				manager = (CurrencyManager)master.context[this];
+			}
+
+			internal CurrencyManager Manager {get {return manager;}}
+
+			internal void Refresh()
+			{
+				Clear();
+				DataRowView current = master.CurrentRow;
+				C1DataTable parentTable = master.dataSet.TableOf(relation.ParentTable);
+				C1DataTable childTable = master.dataSet.TableOf(relation.ChildTable);
+				if (current != null && parentTable != null && childTable != null)
+				{
+					ArrayList rows = new ArrayList();
+					foreach (DataRow r in current.Row.GetChildRows(relation))
+						rows.Add(new C1DataRow(childTable, r));
+					if (master.GetChildRows != null)
+						master.GetChildRows(new C1DataRow(parentTable, current.Row), ref rows, relation.RelationName);
+					Hashtable views = new Hashtable();
+					foreach (DataRowView v in childView)
+						views[v.Row] = v;
+					foreach (C1DataRow r in rows)
+						if (views.Contains(r.Row))
+							Add(views[r.Row]);
+				}
+				manager.Refresh();
+			}
+
+			PropertyDescriptorCollection ITypedList.GetItemProperties(PropertyDescriptor[] listAccessors)
+			{
+				return ((ITypedList)childView).GetItemProperties(listAccessors);
+			}
+
+			string ITypedList.GetListName(PropertyDescriptor[] listAccessors)
+			{
+				return relation.RelationName;
+			}
 		}
 
 		private DataRowView CurrentRow

@@ -84,6 +84,7 @@ namespace C1.Data.Tests
 		public void BindingFillsOnRequestAndTracksTheCurrentRow()
 		{
 			C1ExpressTable table = Table("customers");
+			table.FillSort = "id";
 			using (Form form = new Form())
 			{
 				DataGridView grid = new DataGridView();

@@ -32,7 +32,7 @@ namespace C1.Data.Tests
 		[Fact]
 		public void SqlTableFillsWithTheQueryOrProcedureRows()
 		{
-			C1ExpressTable table = SqlTable(Db.OleDb, "SELECT id, name FROM customers WHERE city IS NOT NULL");
+			C1ExpressTable table = SqlTable(Db.OleDb, "SELECT id, name FROM customers WHERE city IS NOT NULL ORDER BY id");
 			Assert.True(C1ExpressDesignTimeHelper.IsSqlBased(table));
 			Assert.Equal("", table.DbTableName);
 			Assert.Equal(new[] {"id", "name"}, new[] {table.Fields[0].Name, table.Fields[1].Name});
@@ -111,7 +111,7 @@ namespace C1.Data.Tests
 		[Fact]
 		public void FieldsRenameMapAndGuardTheKey()
 		{
-			C1ExpressTable table = new C1ExpressTable {ConnectionString = Db.OleDb, DbTableName = "customers"};
+			C1ExpressTable table = new C1ExpressTable {ConnectionString = Db.OleDb, DbTableName = "customers", FillSort = "id"};
 			C1ExpressField city = table.Fields["city"];
 			city.Name = "Town";
 			Assert.Equal("Town", table.Fields[2].Name);

@@ -19,7 +19,7 @@ namespace C1.Data.Tests
 
 		static C1ExpressTable Table(string dbTableName)
 		{
-			return new C1ExpressTable {ConnectionString = Db.OleDb, DbTableName = dbTableName, UpdateLeavingRow = false};
+			return new C1ExpressTable {ConnectionString = Db.OleDb, DbTableName = dbTableName, UpdateLeavingRow = false, FillSort = "id"};
 		}
 
 		static DataView List(object source)

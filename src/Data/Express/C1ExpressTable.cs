@@ -155,7 +155,8 @@ namespace C1.Data.Express
 				}
 
 				// The table always disposes its own default connection, even when it is currently
-				// attached to a shared ConnectionComponent, which it does not dispose.
+				// attached to a shared ConnectionComponent, which it does not dispose but leaves.
+				expressConnection.RemoveTable(this);
 				defaultExpressConnection.Dispose();
 
 				if (License != null)
