@@ -43,5 +43,6 @@ sed -i "s/^CommLog=1/CommLog=0/" /etc/odbcinst.ini
 if ! grep -q 'dll="i:odbc32.dll"' /etc/mono/config; then
   sed -i 's|</configuration>|\t<dllmap dll="i:odbc32.dll" target="libodbc.so.2" os="!windows"/>\n</configuration>|' /etc/mono/config
 fi
-ldconfig -p | grep -q 'libodbc\.so\.2 ' || { echo "setup: libodbc.so.2 not found"; exit 1; }
+# grep reads all of ldconfig's list (no -q), so that pipefail never sees ldconfig cut off.
+ldconfig -p | grep 'libodbc\.so\.2 ' >/dev/null || { echo "setup: libodbc.so.2 not found"; exit 1; }
 echo "setup: ready"

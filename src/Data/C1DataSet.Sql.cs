@@ -60,16 +60,15 @@ namespace C1.Data
 		{
 			TableView view = t.TableView;
 			DbTable table = view.Table as DbTable;
-			if (table == null)
-				throw new NotImplementedException();
+			CompositeTable composite = view.Table as CompositeTable;
 			object command = null;
 			string sql = null;
 			DataSetEventStatusEnum status = schemaDef.RaiseBeforeGenerateSql(view, filter, DataSetEventStatusEnum.NotImplemented, ref command, ref sql);
 			if (status == DataSetEventStatusEnum.Skip)
 				return;
 			string fields = "", from = "", where = "", orderBy = "";
-			if (command == null && sql == null && table.DataMode == DataModeEnum.Connected)
-				sql = BuildSelect(table, view, filter, out fields, out from, out where, out orderBy);
+			if (command == null && sql == null && (composite != null || table.DataMode == DataModeEnum.Connected))
+				sql = BuildSelect(view, filter, out fields, out from, out where, out orderBy);
 			else if (command == null && sql == null && table.DataAdapter == null)
 				sql = table.SelectCommandText;
 			status = schemaDef.RaiseAfterGenerateSql(view, filter, status, ref command, ref sql, fields, from, where, orderBy);
@@ -86,14 +85,14 @@ namespace C1.Data
 			}
 			else
 			{
-				Connection conn = table.Connection;
+				Connection conn = ConnectionOf(view);
 				conn.Open();
 				try
 				{
 					IDbCommand cmd = command as IDbCommand;
 					if (cmd == null)
 					{
-						CommandTypeEnum type = table.DataMode == DataModeEnum.Connected ? CommandTypeEnum.Text : table.SelectCommandType;
+						CommandTypeEnum type = table == null || table.DataMode == DataModeEnum.Connected ? CommandTypeEnum.Text : table.SelectCommandType;
 						cmd = conn.CreateCommand(type, sql, false);
 					}
 					else if (cmd.Connection == null)
@@ -154,25 +153,29 @@ namespace C1.Data
 		}
 
 		/// <summary>
-		/// SELECT of the view's mapped fields from the database table, with the view's filter
-		/// conditions and its FillSort.
+		/// SELECT of the view's mapped fields with the view's filter conditions and its
+		/// FillSort: from the database table, or for a composite table from its member tables,
+		/// each under its view's name, joined through the view relations of its definition.
 		/// </summary>
-		private static string BuildSelect(DbTable table, TableView view, FilterConditions filter,
+		private static string BuildSelect(TableView view, FilterConditions filter,
 			out string fields, out string from, out string where, out string orderBy)
 		{
-			Connection conn = table.Connection;
+			Connection conn = ConnectionOf(view);
 			StringBuilder sb = new StringBuilder();
 			foreach (TableViewField f in view.Fields)
 			{
-				DbTableField df = f.TableField as DbTableField;
-				if (df == null)
+				string column = ColumnOf(conn, f);
+				if (column == null)
 					continue;
 				if (sb.Length != 0)
 					sb.Append(", ");
-				sb.Append(Quote(conn, df.DbFieldName));
+				sb.Append(column);
+				if (f.TableField is CompositeTableField)
+					sb.Append(" AS ").Append(Quote(conn, f.TableField.Name));
 			}
 			fields = sb.ToString();
-			from = Quote(conn, table.DbTableName);
+			CompositeTable composite = view.Table as CompositeTable;
+			from = composite == null ? Quote(conn, ((DbTable)view.Table).DbTableName) : CompositeFrom(conn, composite.CompositeTableDef);
 			sb = new StringBuilder();
 			foreach (FilterCondition fc in filter)
 			{
@@ -193,8 +196,77 @@ namespace C1.Data
 		}
 
 		/// <summary>
+		/// The member tables of a composite definition, each under its view's name: the view that
+		/// is parent of no view relation first, the others joined to it through the relations.
+		/// </summary>
+		private static string CompositeFrom(Connection conn, CompositeTableDef def)
+		{
+			TableView root = def.TableViews[0];
+			foreach (TableView v in def.TableViews)
+			{
+				bool isParent = false;
+				foreach (ViewRelation vr in def.ViewRelations)
+					isParent |= vr.Parent == v;
+				if (!isParent)
+				{
+					root = v;
+					break;
+				}
+			}
+			StringBuilder sb = new StringBuilder(Quote(conn, ((DbTable)root.Table).DbTableName) + " " + Quote(conn, root.Name));
+			ArrayList joined = new ArrayList();
+			joined.Add(root);
+			for (bool added = true; added; )
+			{
+				added = false;
+				foreach (ViewRelation vr in def.ViewRelations)
+				{
+					if (vr.Parent == null || vr.Child == null || joined.Contains(vr.Parent) == joined.Contains(vr.Child))
+						continue;
+					TableView next = joined.Contains(vr.Parent) ? vr.Child : vr.Parent;
+					sb.Append(" LEFT OUTER JOIN ").Append(Quote(conn, ((DbTable)next.Table).DbTableName)).Append(' ').Append(Quote(conn, next.Name)).Append(" ON ");
+					for (int i = 0; i < vr.Joins.Count; i++)
+					{
+						JoinCondition j = vr.Joins[i];
+						sb.Append(i == 0 ? "" : " AND ")
+							.Append(Quote(conn, vr.Parent.Name)).Append('.').Append(Quote(conn, ((DbTableField)j.ParentField).DbFieldName)).Append(" = ")
+							.Append(Quote(conn, vr.Child.Name)).Append('.').Append(Quote(conn, ((DbTableField)j.ChildField).DbFieldName));
+					}
+					joined.Add(next);
+					added = true;
+				}
+			}
+			return sb.ToString();
+		}
+
+		/// <summary>
+		/// The column of a view field in generated SQL, or null when it is mapped to none.
+		/// </summary>
+		private static string ColumnOf(Connection conn, TableViewField f)
+		{
+			CompositeTableField cf = f.TableField as CompositeTableField;
+			TableViewField member = cf == null ? null : cf.TableViewField;
+			DbTableField df = (member != null ? member.TableField : f.TableField) as DbTableField;
+			if (df == null)
+				return null;
+			return member == null ? Quote(conn, df.DbFieldName) : Quote(conn, member.TableView.Name) + "." + Quote(conn, df.DbFieldName);
+		}
+
+		/// <summary>
+		/// The connection a table view's rows come through: its database table's, or the first
+		/// member table's of a composite table.
+		/// </summary>
+		private static Connection ConnectionOf(TableView view)
+		{
+			DbTable table = view.Table as DbTable;
+			if (table != null)
+				return table.Connection;
+			return ((DbTable)((CompositeTable)view.Table).CompositeTableDef.TableViews[0].Table).Connection;
+		}
+
+		/// <summary>
 		/// FillSort as a list of view field names, each optionally followed by ASC or DESC,
-		/// turned into quoted column names.
+		/// turned into column names.
 		/// </summary>
 		private static string BuildOrderBy(Connection conn, TableView view)
 		{
@@ -206,12 +278,12 @@ namespace C1.Data
 				bool isDesc;
 				string name = IdentifierHelper.ReadOrderByItem(sort, ref k, out isDesc);
 				TableViewField f = view.Fields[name];
-				DbTableField df = f == null ? null : f.TableField as DbTableField;
-				if (df == null)
+				string column = f == null ? null : ColumnOf(conn, f);
+				if (column == null)
 					throw new C1DataException("Invalid sort field: " + name);
 				if (sb.Length != 0)
 					sb.Append(", ");
-				sb.Append(Quote(conn, df.DbFieldName));
+				sb.Append(column);
 				if (isDesc)
 					sb.Append(" DESC");
 				k = IdentifierHelper.SkipWhitespace(sort, k);
@@ -292,16 +364,44 @@ namespace C1.Data
 		{
 			if (t.TableView.ReadOnly)
 				return;
-			DbTable table = t.TableView.Table as DbTable;
-			if (table == null)
-				throw new NotImplementedException();
-			if (table.DataAdapter == null && !connections.Contains(table.Connection))
-			{
-				table.Connection.Open();
-				connections.Add(table.Connection);
-			}
+			foreach (Connection c in ConnectionsOf(t))
+				if (!connections.Contains(c))
+				{
+					c.Open();
+					connections.Add(c);
+				}
 			foreach (DataRow r in t.DataTable.Select(null, null, states))
 				UpdateRow(s, t, r);
+		}
+
+		/// <summary>
+		/// The connections an update of the table runs commands on: none for a table updated
+		/// through its data adapter.
+		/// </summary>
+		private static ArrayList ConnectionsOf(C1DataTable t)
+		{
+			ArrayList list = new ArrayList();
+			foreach (DbTable table in TablesOf(t))
+				if (table.DataAdapter == null && !list.Contains(table.Connection))
+					list.Add(table.Connection);
+			return list;
+		}
+
+		/// <summary>
+		/// The database tables a table's rows are written to: its own, or a composite table's
+		/// member tables.
+		/// </summary>
+		private static ArrayList TablesOf(C1DataTable t)
+		{
+			ArrayList list = new ArrayList();
+			CompositeTable composite = t.TableView.Table as CompositeTable;
+			if (composite == null)
+				list.Add(t.TableView.Table);
+			else
+				foreach (TableView v in composite.CompositeTableDef.TableViews)
+					if (!list.Contains(v.Table))
+						list.Add(v.Table);
+			return list;
 		}
 
 		/// <summary>
@@ -310,44 +410,68 @@ namespace C1.Data
 		internal void UpdateLeftRow(DataRow r)
 		{
 			C1DataTable t = TableOf(r.Table);
-			DbTable table = (DbTable)t.TableView.Table;
-			if (table.DataAdapter == null)
-				table.Connection.Open();
+			ArrayList connections = ConnectionsOf(t);
 			try
 			{
+				foreach (Connection c in connections)
+					c.Open();
 				UpdateRow(Session, t, r);
 			}
 			finally
 			{
-				if (table.DataAdapter == null)
-					table.Connection.Close();
+				foreach (Connection c in connections)
+					c.Close();
 			}
 		}
 
 		/// <summary>
-		/// Writes one row: builds its commands, lets the row events see or replace them, runs the
-		/// one for the row's state and reads back auto-increment values of an added row.
+		/// Writes one row: builds its commands, lets the row events see or replace them, and runs
+		/// the one for the row's state. A modified composite row is written to each member table
+		/// whose fields changed, located there by that table's key.
 		/// </summary>
 		internal void UpdateRow(DiagramSession s, C1DataTable t, DataRow r)
 		{
-			DbTable table = (DbTable)t.TableView.Table;
+			RowEventStatusEnum status = RowEventStatusEnum.NotImplemented;
+			DataRowState state = r.RowState;
+			if (t.TableView.Table is CompositeTable)
+			{
+				if (state != DataRowState.Modified)
+					throw new C1DataException("Rows can be added to or deleted from a composite table's member tables only.");
+				foreach (DbTable member in TablesOf(t))
+				{
+					IDbCommand cmd = BuildUpdate(t, r, member, true);
+					if (cmd != null && RunRow(s, t, r, member, null, null, cmd, null) == RowEventStatusEnum.Skip)
+						status = RowEventStatusEnum.Skip;
+				}
+			}
+			else
+			{
+				DbTable table = (DbTable)t.TableView.Table;
+				IDbDataAdapter adapter = table.DataAdapter;
+				object selectCommand = null;
+				if (adapter != null)
+					status = RunRow(s, t, r, table, adapter.InsertCommand, adapter.DeleteCommand, adapter.UpdateCommand, null);
+				else if (state == DataRowState.Added)
+					status = RunRow(s, t, r, table, BuildInsert(t, r, out selectCommand), null, null, selectCommand);
+				else if (state == DataRowState.Deleted)
+					status = RunRow(s, t, r, table, null, BuildDelete(t, r), null, null);
+				else
+					status = RunRow(s, t, r, table, null, null, BuildUpdate(t, r, table, false), null);
+			}
+			if (status != RowEventStatusEnum.Skip && r.RowState != DataRowState.Unchanged && r.RowState != DataRowState.Detached)
+				r.AcceptChanges();
+		}
+
+		/// <summary>
+		/// Raises the row events around the command for the row's state and runs it, through the
+		/// table's data adapter when it has one; reads back auto-increment values of an added row.
+		/// </summary>
+		private RowEventStatusEnum RunRow(DiagramSession s, C1DataTable t, DataRow r, DbTable table,
+			object insertCommand, object deleteCommand, object updateCommand, object selectCommand)
+		{
 			C1DataRow row = new C1DataRow(t, r);
 			DataRowState state = r.RowState;
-			object insertCommand = null, deleteCommand = null, updateCommand = null, selectCommand = null;
 			IDbDataAdapter adapter = table.DataAdapter;
-			if (adapter != null)
-			{
-				insertCommand = adapter.InsertCommand;
-				deleteCommand = adapter.DeleteCommand;
-				updateCommand = adapter.UpdateCommand;
-			}
-			else if (state == DataRowState.Added)
-				insertCommand = BuildInsert(t, r, out selectCommand);
-			else if (state == DataRowState.Deleted)
-				deleteCommand = BuildDelete(t, r);
-			else
-				updateCommand = BuildUpdate(t, r);
-
 			RowEventStatusEnum status = schemaDef.RaiseBeforeUpdateRow(s, DefName, row, ref insertCommand, ref deleteCommand, ref updateCommand, ref selectCommand);
 			Exception error = null;
 			SqlResultStatusEnum sqlStatus = SqlResultStatusEnum.NotExecuted;
@@ -385,22 +509,23 @@ namespace C1.Data
 			status = schemaDef.RaiseAfterUpdateRow(s, DefName, row, status, ref error, ref sqlStatus, insertCommand, deleteCommand, updateCommand, selectCommand);
 			if (error != null)
 				throw error;
-			if (status != RowEventStatusEnum.Skip && r.RowState != DataRowState.Unchanged && r.RowState != DataRowState.Detached)
-				r.AcceptChanges();
+			return status;
 		}
 
 		/// <summary>
-		/// The database fields of the table's columns; null for a column with none.
+		/// The database fields of the table's columns that belong to the database table; null
+		/// for a column with none.
 		/// </summary>
-		private static DbTableField[] DbFieldsOf(C1DataTable t)
+		private static DbTableField[] DbFieldsOf(C1DataTable t, DbTable table)
 		{
 			DataTable dt = t.DataTable;
 			DbTableField[] fields = new DbTableField[dt.Columns.Count];
 			for (int c = 0; c < fields.Length; c++)
 			{
 				TableViewField f = t.TableView.Fields[dt.Columns[c].ColumnName];
-				DbTableField df = f == null ? null : f.TableField as DbTableField;
-				if (df != null && !df.UpdateIgnore && df.DbFieldName.Length != 0)
+				CompositeTableField cf = f == null ? null : f.TableField as CompositeTableField;
+				DbTableField df = (cf == null ? (f == null ? null : f.TableField) : cf.TableViewField == null ? null : cf.TableViewField.TableField) as DbTableField;
+				if (df != null && df.Table == table && !df.UpdateIgnore && df.DbFieldName.Length != 0)
 					fields[c] = df;
 			}
 			return fields;
@@ -415,7 +540,7 @@ namespace C1.Data
 			DbTable table = (DbTable)t.TableView.Table;
 			Connection conn = table.Connection;
 			IDbCommand cmd = conn.CreateCommand(CommandTypeEnum.Text, "", false);
-			DbTableField[] fields = DbFieldsOf(t);
+			DbTableField[] fields = DbFieldsOf(t, table);
 			StringBuilder names = new StringBuilder(), values = new StringBuilder();
 			selectCommand = null;
 			for (int c = 0; c < fields.Length; c++)
@@ -444,15 +569,14 @@ namespace C1.Data
 		}
 
 		/// <summary>
-		/// UPDATE of the modified fields that may be set, located by the original values of the
-		/// UpdateLocate fields; null when nothing is to be set.
+		/// UPDATE of the table's modified fields that may be set, located by the original values
+		/// of its UpdateLocate fields, or of its key fields; null when nothing is to be set.
 		/// </summary>
-		private static IDbCommand BuildUpdate(C1DataTable t, DataRow r)
+		private static IDbCommand BuildUpdate(C1DataTable t, DataRow r, DbTable table, bool byKey)
 		{
-			DbTable table = (DbTable)t.TableView.Table;
 			Connection conn = table.Connection;
 			IDbCommand cmd = conn.CreateCommand(CommandTypeEnum.Text, "", false);
-			DbTableField[] fields = DbFieldsOf(t);
+			DbTableField[] fields = DbFieldsOf(t, table);
 			StringBuilder set = new StringBuilder();
 			for (int c = 0; c < fields.Length; c++)
 			{
@@ -466,7 +590,7 @@ namespace C1.Data
 			}
 			if (set.Length == 0)
 				return null;
-			cmd.CommandText = "UPDATE " + Quote(conn, table.DbTableName) + " SET " + set + LocateClause(conn, cmd, fields, r);
+			cmd.CommandText = "UPDATE " + Quote(conn, table.DbTableName) + " SET " + set + LocateClause(conn, cmd, table, fields, r, byKey);
 			return cmd;
 		}
 
@@ -475,17 +599,17 @@ namespace C1.Data
 			DbTable table = (DbTable)t.TableView.Table;
 			Connection conn = table.Connection;
 			IDbCommand cmd = conn.CreateCommand(CommandTypeEnum.Text, "", false);
-			cmd.CommandText = "DELETE FROM " + Quote(conn, table.DbTableName) + LocateClause(conn, cmd, DbFieldsOf(t), r);
+			cmd.CommandText = "DELETE FROM " + Quote(conn, table.DbTableName) + LocateClause(conn, cmd, table, DbFieldsOf(t, table), r, false);
 			return cmd;
 		}
 
-		private static string LocateClause(Connection conn, IDbCommand cmd, DbTableField[] fields, DataRow r)
+		private static string LocateClause(Connection conn, IDbCommand cmd, DbTable table, DbTableField[] fields, DataRow r, bool byKey)
 		{
 			StringBuilder where = new StringBuilder();
 			for (int c = 0; c < fields.Length; c++)
 			{
 				DbTableField f = fields[c];
-				if (f == null || !f.UpdateLocate)
+				if (f == null || !(byKey ? f.PrimaryKey : f.UpdateLocate))
 					continue;
 				where.Append(where.Length == 0 ? " WHERE " : " AND ").Append(Quote(conn, f.DbFieldName));
 				object value = r[c, DataRowVersion.Original];
@@ -495,7 +619,7 @@ namespace C1.Data
 					where.Append(" = ").Append(AddParameter(conn, cmd, f, value));
 			}
 			if (where.Length == 0)
-				throw new C1DataException("No field locates the row in " + ((DbTable)fields[0].Table).DbTableName + ".");
+				throw new C1DataException("No field locates the row in " + table.DbTableName + ".");
 			return where.ToString();
 		}
 
@@ -516,7 +640,7 @@ namespace C1.Data
 		private static void ReadBack(IDbCommand select, C1DataTable t, DataRow r)
 		{
 			object value = select.ExecuteScalar();
-			DbTableField[] fields = DbFieldsOf(t);
+			DbTableField[] fields = DbFieldsOf(t, (DbTable)t.TableView.Table);
 			for (int c = 0; c < fields.Length; c++)
 				if (fields[c] != null && fields[c].AutoIncrement == AutoIncrementEnum.OnInsert && value != null && value != DBNull.Value)
 				{

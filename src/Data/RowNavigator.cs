@@ -83,9 +83,9 @@ namespace C1.Data
 
 		/// <summary>
 		/// The child rows of the current row through a relation: the data set's, or those a
-		/// GetChildRows handler gives.
+		/// GetChildRows handler gives. They can be edited and removed.
 		/// </summary>
-		private class ChildRowList : ArrayList, ITypedList
+		private class ChildRowList : ArrayList, IBindingList, ITypedList
 		{
 			private RowNavigator master;
 			private DataRelation relation;
@@ -97,7 +97,7 @@ namespace C1.Data
 				this.master = master;
 				this.relation = relation;
 				childView = new DataView(relation.ChildTable);
-				childView.ListChanged += delegate {Refresh();};
+				childView.ListChanged += OnChildListChanged;
 				master.list.ListChanged += delegate(object sender, ListChangedEventArgs e)
 				{
 					if (e.ListChangedType == ListChangedType.Reset)
@@ -107,6 +107,8 @@ namespace C1.Data
 			}
 
 			internal CurrencyManager Manager {get {return manager;}}
+
+			public event ListChangedEventHandler ListChanged;
 
 			internal void Refresh()
 			{
@@ -128,8 +130,47 @@ namespace C1.Data
 						if (views.Contains(r.Row))
 							Add(views[r.Row]);
 				}
-				manager.Refresh();
+				if (ListChanged != null)
+					ListChanged(this, new ListChangedEventArgs(ListChangedType.Reset, -1));
 			}
+
+			/// <summary>
+			/// An edited row is reported as changed; other changes of the child rows rebuild
+			/// the list.
+			/// </summary>
+			private void OnChildListChanged(object sender, ListChangedEventArgs e)
+			{
+				if (e.ListChangedType != ListChangedType.ItemChanged)
+					Refresh();
+				else if (ListChanged != null && e.NewIndex >= 0 && e.NewIndex < childView.Count && IndexOf(childView[e.NewIndex]) >= 0)
+					ListChanged(this, new ListChangedEventArgs(ListChangedType.ItemChanged, IndexOf(childView[e.NewIndex])));
+			}
+
+			public override void RemoveAt(int index)
+			{
+				((DataRowView)this[index]).Delete();
+			}
+
+			public override void Remove(object value)
+			{
+				((DataRowView)value).Delete();
+			}
+
+			public bool AllowEdit {get {return childView.AllowEdit;}}
+			public bool AllowNew {get {return false;}}
+			public bool AllowRemove {get {return childView.AllowDelete;}}
+			public bool SupportsChangeNotification {get {return true;}}
+			public bool SupportsSearching {get {return false;}}
+			public bool SupportsSorting {get {return false;}}
+			public bool IsSorted {get {return false;}}
+			public PropertyDescriptor SortProperty {get {return null;}}
+			public ListSortDirection SortDirection {get {return ListSortDirection.Ascending;}}
+			public object AddNew() {throw new NotSupportedException();}
+			public void AddIndex(PropertyDescriptor property) {}
+			public void RemoveIndex(PropertyDescriptor property) {}
+			public void ApplySort(PropertyDescriptor property, ListSortDirection direction) {throw new NotSupportedException();}
+			public void RemoveSort() {throw new NotSupportedException();}
+			public int Find(PropertyDescriptor property, object key) {throw new NotSupportedException();}
 
 			PropertyDescriptorCollection ITypedList.GetItemProperties(PropertyDescriptor[] listAccessors)
 			{

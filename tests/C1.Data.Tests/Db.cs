@@ -1,5 +1,6 @@
 using System;
 using System.Data.Odbc;
+using C1.Data.Express;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -34,6 +35,23 @@ INSERT INTO customers VALUES (1, 'Alice', 'Oslo'), (2, 'Bob', 'Bergen'), (3, 'Ca
 INSERT INTO orders (customer_id, amount, note) VALUES (1, 10.50, 'first'), (1, 20.00, 'second'), (2, 99.99, 'big');
 CREATE FUNCTION big_orders() RETURNS TABLE(id integer, amount numeric) AS
   'SELECT id, amount FROM orders WHERE amount > 50' LANGUAGE sql;";
+
+		/// <summary>
+		/// A new table with the design of source, set the way designer code sets it; settings
+		/// come before EndInit.
+		/// </summary>
+		public static C1ExpressTable Redesigned(C1ExpressTable source, Action<C1ExpressTable> settings)
+		{
+			C1ExpressTable table = new C1ExpressTable();
+			table.BeginInit();
+			table.ConnectionString = OleDb;
+			table.SerializedSchemaXML = source.SerializedSchemaXML;
+			table.SchemaTableName = source.SchemaTableName;
+			table.TableViewName = source.TableViewName;
+			settings(table);
+			table.EndInit();
+			return table;
+		}
 
 		public static void Reset()
 		{

@@ -105,14 +105,7 @@ namespace C1.Data.Tests
 		{
 			C1ExpressTable source = Table("customers");
 			source.FullComponentName = "Form1.source";
-			C1ExpressTable table = new C1ExpressTable();
-			table.BeginInit();
-			table.ConnectionString = Db.OleDb;
-			table.SerializedSchemaXML = source.SerializedSchemaXML;
-			table.SchemaTableName = source.SchemaTableName;
-			table.TableViewName = source.TableViewName;
-			table.FullComponentName = "Form1.table";
-			table.EndInit();
+			C1ExpressTable table = Db.Redesigned(source, t => t.FullComponentName = "Form1.table");
 			Assert.Equal("customers", table.DbTableName);
 			Assert.Equal(3, table.Fields.Count);
 			Assert.Equal(3, Rows(table).Rows.Count);

@@ -49,14 +49,8 @@ namespace C1.Data.Tests
 		public void DataAdapterFillsASqlTableAndIsRefusedElsewhere()
 		{
 			C1ExpressTable designed = SqlTable(Db.OleDb, "SELECT id, name FROM customers");
-			C1ExpressTable table = new C1ExpressTable();
-			table.BeginInit();
-			table.ConnectionString = Db.OleDb;
-			table.SerializedSchemaXML = designed.SerializedSchemaXML;
-			table.SchemaTableName = designed.SchemaTableName;
-			table.TableViewName = designed.TableViewName;
-			table.DataAdapter = new OdbcDataAdapter("SELECT id, name FROM customers WHERE id = 2", new OdbcConnection(Db.Odbc));
-			table.EndInit();
+			C1ExpressTable table = Db.Redesigned(designed,
+				t => t.DataAdapter = new OdbcDataAdapter("SELECT id, name FROM customers WHERE id = 2", new OdbcConnection(Db.Odbc)));
 			DataView rows = List(table);
 			Assert.Equal(1, rows.Count);
 			Assert.Equal("Bob", rows[0]["name"]);

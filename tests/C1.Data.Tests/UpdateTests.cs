@@ -124,15 +124,11 @@ namespace C1.Data.Tests
 			adapter.UpdateCommand = new OdbcCommand("UPDATE customers SET name = ? WHERE id = ?", adapter.SelectCommand.Connection);
 			adapter.UpdateCommand.Parameters.Add("name", OdbcType.VarChar, 50, "name");
 			adapter.UpdateCommand.Parameters.Add("id", OdbcType.Int, 4, "id");
-			C1ExpressTable table = new C1ExpressTable();
-			table.BeginInit();
-			table.ConnectionString = Db.OleDb;
-			table.SerializedSchemaXML = designed.SerializedSchemaXML;
-			table.SchemaTableName = designed.SchemaTableName;
-			table.TableViewName = designed.TableViewName;
-			table.DataAdapter = adapter;
-			table.UpdateLeavingRow = false;
-			table.EndInit();
+			C1ExpressTable table = Db.Redesigned(designed, t =>
+			{
+				t.DataAdapter = adapter;
+				t.UpdateLeavingRow = false;
+			});
 			List(table)[2]["name"] = "Caroline";
 			table.ExpressConnection.Update();
 			Assert.Equal("Caroline", Db.Scalar("SELECT name FROM customers WHERE id = 3"));
