@@ -61,6 +61,8 @@ namespace C1.Data
 			TableView view = t.TableView;
 			DbTable table = view.Table as DbTable;
 			CompositeTable composite = view.Table as CompositeTable;
+			if (view.Table == null)
+				return;
 			object command = null;
 			string sql = null;
 			DataSetEventStatusEnum status = schemaDef.RaiseBeforeGenerateSql(view, filter, DataSetEventStatusEnum.NotImplemented, ref command, ref sql);
@@ -362,7 +364,7 @@ namespace C1.Data
 
 		private void UpdateRows(DiagramSession s, C1DataTable t, DataViewRowState states, ArrayList connections)
 		{
-			if (t.TableView.ReadOnly)
+			if (t.TableView.ReadOnly || t.TableView.Table == null)
 				return;
 			foreach (Connection c in ConnectionsOf(t))
 				if (!connections.Contains(c))

@@ -40,8 +40,10 @@ namespace C1.Data.Tests
 		[Fact]
 		public void SharedConnectionFillsBothTables()
 		{
+			C1ExpressTable undescribed = new C1ExpressTable {ConnectionComponent = connection};
 			connection.Fill();
-			Assert.Equal(new object[] {customers, orders}, new ArrayList(connection.ExpressTables).ToArray());
+			connection.Update();
+			Assert.Equal(new object[] {customers, orders, undescribed}, new ArrayList(connection.ExpressTables).ToArray());
 			Assert.Equal(new[] {"customers", "orders"}, new[] {connection.DbTables[0].Name, connection.DbTables[1].Name});
 			Assert.Equal(3, ((DataView)((IListSource)orders).GetList()).Count);
 		}
