@@ -3,12 +3,13 @@
 # "backend", the ODBC driver "PostgreSQL Unicode" and Mono's mapping of odbc32 to unixODBC.
 # Safe to run twice. The tests connect with $BACKEND_ODBC (see README.md).
 set -euo pipefail
+# No grep -q after a pipe here: it may stop reading early, and pipefail then fails the check.
 export DEBIAN_FRONTEND=noninteractive
 
 packages="mono-complete xvfb xauth unixodbc odbc-postgresql postgresql"
 missing=""
 for p in $packages; do
-  dpkg-query -W -f='${Status}' "$p" 2>/dev/null | grep -q "install ok installed" || missing="$missing $p"
+  dpkg-query -W -f='${Status}' "$p" 2>/dev/null | grep "install ok installed" >/dev/null || missing="$missing $p"
 done
 if [ -n "$missing" ]; then
   echo "setup: installing$missing"
@@ -17,8 +18,8 @@ if [ -n "$missing" ]; then
 fi
 
 # PostgreSQL 15: make the cluster if the package did not, then start it.
-pg_lsclusters -h | grep -q '^15 *main ' || pg_createcluster 15 main
-pg_lsclusters -h | grep -q '^15 *main .*online' || pg_ctlcluster 15 main start
+pg_lsclusters -h | grep '^15 *main ' >/dev/null || pg_createcluster 15 main
+pg_lsclusters -h | grep '^15 *main .*online' >/dev/null || pg_ctlcluster 15 main start
 for i in $(seq 1 30); do
   runuser -u postgres -- pg_isready -q -h localhost -p 5432 && break
   sleep 1
@@ -43,6 +44,5 @@ sed -i "s/^CommLog=1/CommLog=0/" /etc/odbcinst.ini
 if ! grep -q 'dll="i:odbc32.dll"' /etc/mono/config; then
   sed -i 's|</configuration>|\t<dllmap dll="i:odbc32.dll" target="libodbc.so.2" os="!windows"/>\n</configuration>|' /etc/mono/config
 fi
-# grep reads all of ldconfig's list (no -q), so that pipefail never sees ldconfig cut off.
 ldconfig -p | grep 'libodbc\.so\.2 ' >/dev/null || { echo "setup: libodbc.so.2 not found"; exit 1; }
 echo "setup: ready"
