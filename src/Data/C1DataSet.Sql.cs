@@ -246,12 +246,22 @@ namespace C1.Data
 		/// </summary>
 		private static string ColumnOf(Connection conn, TableViewField f)
 		{
-			CompositeTableField cf = f.TableField as CompositeTableField;
-			TableViewField member = cf == null ? null : cf.TableViewField;
-			DbTableField df = (member != null ? member.TableField : f.TableField) as DbTableField;
+			TableViewField member;
+			DbTableField df = DbFieldOf(f, out member);
 			if (df == null)
 				return null;
 			return member == null ? Quote(conn, df.DbFieldName) : Quote(conn, member.TableView.Name) + "." + Quote(conn, df.DbFieldName);
+		}
+
+		/// <summary>
+		/// The database field a view field shows: its table field, or for a composite table the
+		/// table field of the member view field (member), which is null otherwise.
+		/// </summary>
+		private static DbTableField DbFieldOf(TableViewField f, out TableViewField member)
+		{
+			CompositeTableField cf = f == null ? null : f.TableField as CompositeTableField;
+			member = cf == null ? null : cf.TableViewField;
+			return (member != null ? member.TableField : f == null ? null : f.TableField) as DbTableField;
 		}
 
 		/// <summary>
@@ -524,9 +534,8 @@ namespace C1.Data
 			DbTableField[] fields = new DbTableField[dt.Columns.Count];
 			for (int c = 0; c < fields.Length; c++)
 			{
-				TableViewField f = t.TableView.Fields[dt.Columns[c].ColumnName];
-				CompositeTableField cf = f == null ? null : f.TableField as CompositeTableField;
-				DbTableField df = (cf == null ? (f == null ? null : f.TableField) : cf.TableViewField == null ? null : cf.TableViewField.TableField) as DbTableField;
+				TableViewField member;
+				DbTableField df = DbFieldOf(t.TableView.Fields[dt.Columns[c].ColumnName], out member);
 				if (df != null && df.Table == table && !df.UpdateIgnore && df.DbFieldName.Length != 0)
 					fields[c] = df;
 			}
