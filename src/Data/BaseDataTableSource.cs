@@ -107,8 +107,8 @@ namespace C1.Data
 
 		private void EnsureList()
 		{
-			if (navigator.List == null && dataSet != null && !initializing)
-				navigator.SetList(dataSet, dataSet.GetTableList(diagramEntityName));
+			if (!initializing)
+				navigator.Ensure(dataSet, diagramEntityName);
 		}
 
 		private void OnStructureChanged(object sender, EventArgs e)

@@ -125,8 +125,8 @@ namespace C1.Data
 
 		private void EnsureList()
 		{
-			if (navigator.List == null && dataSet != null && !initializing)
-				navigator.SetList(dataSet, dataSet.GetTableList(tableViewName));
+			if (!initializing)
+				navigator.Ensure(dataSet, tableViewName);
 		}
 
 		bool IListSource.ContainsListCollection {get {return false;}}

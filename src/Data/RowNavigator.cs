@@ -46,6 +46,15 @@ namespace C1.Data
 		internal DataView List {get {return list;}}
 		internal CurrencyManager Manager {get {return manager;}}
 
+		/// <summary>
+		/// Takes the rows of the data set's table view, unless it already has its list.
+		/// </summary>
+		internal void Ensure(C1DataSet dataSet, string tableViewName)
+		{
+			if (list == null && dataSet != null)
+				SetList(dataSet, dataSet.GetTableList(tableViewName));
+		}
+
 		internal void SetList(C1DataSet dataSet, DataView newList)
 		{
 			if (manager != null)
