@@ -37,6 +37,32 @@ namespace C1.Data.Tests
 			return C1ExpressDesignTimeHelper.NewC1ExpressRelation(connection, relation.Name, customers.TableViewName, orders.TableViewName);
 		}
 
+		/// <summary>
+		/// Loads the connection's SerializedSchemaXML and SerializedRelations into a new connection,
+		/// as a form's designer code does, with a new table over the view of each given table.
+		/// </summary>
+		C1ExpressTable[] Reload(params C1ExpressTable[] tables)
+		{
+			C1ExpressConnection copy = new C1ExpressConnection();
+			C1ExpressTable[] copies = new C1ExpressTable[tables.Length];
+			copy.BeginInit();
+			copy.ConnectionString = Db.OleDb;
+			copy.SerializedSchemaXML = connection.SerializedSchemaXML;
+			copy.SerializedRelations = connection.SerializedRelations;
+			for (int i = 0; i < tables.Length; i++)
+			{
+				copies[i] = new C1ExpressTable {FillSort = "id"};
+				copies[i].BeginInit();
+				copies[i].ConnectionComponent = copy;
+				copies[i].SchemaTableName = tables[i].SchemaTableName;
+				copies[i].TableViewName = tables[i].TableViewName;
+			}
+			copy.EndInit();
+			foreach (C1ExpressTable t in copies)
+				t.EndInit();
+			return copies;
+		}
+
 		[Fact]
 		public void SharedConnectionFillsBothTables()
 		{
@@ -81,23 +107,8 @@ namespace C1.Data.Tests
 			C1ExpressDesignTimeHelper.NewC1ExpressRelation(connection, "second", customers.TableViewName, orders.TableViewName);
 			string relations = connection.SerializedRelations;
 
-			C1ExpressConnection copy = new C1ExpressConnection();
-			C1ExpressTable c = new C1ExpressTable {FillSort = "id"}, o = new C1ExpressTable();
-			copy.BeginInit();
-			copy.ConnectionString = Db.OleDb;
-			copy.SerializedSchemaXML = connection.SerializedSchemaXML;
-			copy.SerializedRelations = relations;
-			foreach (C1ExpressTable t in new[] {c, o})
-				t.BeginInit();
-			c.ConnectionComponent = copy;
-			o.ConnectionComponent = copy;
-			c.SchemaTableName = customers.SchemaTableName;
-			c.TableViewName = customers.TableViewName;
-			o.SchemaTableName = orders.SchemaTableName;
-			o.TableViewName = orders.TableViewName;
-			copy.EndInit();
-			c.EndInit();
-			o.EndInit();
+			C1ExpressTable c = Reload(customers, orders)[0];
+			C1ExpressConnection copy = c.ExpressConnection;
 			Assert.Equal(relations, copy.SerializedRelations);
 			BindingContext context = new BindingContext();
 			context[c].Position = 1;
@@ -117,6 +128,12 @@ namespace C1.Data.Tests
 		[Fact]
 		public void MovingATableCarriesItsDesignAndPrunesTheOldConnection()
 		{
+			Relate();
+			orders.ConnectionComponent = new C1ExpressConnection {ConnectionString = Db.OleDb};
+			Assert.Equal(0, connection.Relations.Count);
+			Assert.Equal(0, C1ExpressDesignTimeHelper.Schema(connection).Relations.Count);
+			Assert.Equal(3, ((DataView)((IListSource)Reload(customers)[0]).GetList()).Count);
+
 			customers.Fields["city"].Name = "Town";
 			customers.FillSort = "name DESC";
 			C1ExpressConnection other = new C1ExpressConnection {ConnectionString = Db.OleDb};

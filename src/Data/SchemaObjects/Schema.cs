@@ -167,6 +167,20 @@ namespace C1.Data.SchemaObjects
 	{
 		public Table this[int index] {get {return (Table)ItemAt(index);}}
 		public Table this[string name] {get {return (Table)ItemNamed(name);}}
+
+		/// <summary>
+		/// A removed table is no longer the parent or child of its schema's relations.
+		/// </summary>
+		protected override void OnRemoveComplete(int index, object value)
+		{
+			foreach (Relation relation in ((Table)value).Schema.Relations)
+			{
+				if (relation.Parent == value)
+					relation.Parent = null;
+				if (relation.Child == value)
+					relation.Child = null;
+			}
+		}
 	}
 
 	public class RelationCollection : SchemaCollection
