@@ -125,15 +125,14 @@ namespace C1.Data
 
 		/// <summary>
 		/// Expects s[i] to be "(" and returns the text from it up to, but not including, its
-		/// matching ")", leaving i on that ")". Returns "" when there is no match; the last
-		/// character of s is never examined.
+		/// matching ")", leaving i on that ")". Returns "" when there is no match.
 		/// </summary>
 		internal static string ReadParenthesizedGroup(string s, ref int i)
 		{
 			if (s==null || s.Length==0) return "";
 			string sub = s.Substring(i);
 			int level = 0;
-			for (int k=i+1; k<s.Length-1; k++)
+			for (int k=i+1; k<s.Length; k++)
 			{
 				if (s[k]=='(')
 					level++;
@@ -207,7 +206,7 @@ namespace C1.Data
 				}
 			}
 			else
-			if (start!=end) dirstring = s.Substring(end,k-end).Trim();
+			if (end>start) dirstring = s.Substring(end,k-end).Trim();
 			isDesc = String.Compare(dirstring,"DESC",true)==0;
 			bool isAsc = !isDesc && String.Compare(dirstring,"ASC",true)==0;
 			result = result.Trim();
@@ -263,7 +262,8 @@ namespace C1.Data
 			for (int i=0; i<s.Length; i++)
 			{
 				bool next = IsIdentifierPart(s[i]);
-				// Invalid characters become "_", except a leading one, which is dropped.
+				// Invalid characters become "_", except a leading one, which is dropped. A name
+				// left starting with a digit gets a leading "_".
 				if (!next)
 				{
 					if (i>0)
@@ -274,6 +274,8 @@ namespace C1.Data
 			}
 			if (ret.Length == 0)
 				ret = CommonConst.StrAliasPrefix;
+			else if (!IsIdentifierStart(ret[0]))
+				ret = "_" + ret;
 			return ret;
 		}
 	}

@@ -54,6 +54,15 @@ namespace C1.Data.Tests
 		}
 
 		[Fact]
+		public void IdentifierHelperMakesNamesAndReadsGroups()
+		{
+			Assert.Equal("_2019orders", IdentifierHelper.ToIdentifier("2019orders"));
+			int i = 2;
+			Assert.Equal("(b, (c)", IdentifierHelper.ReadParenthesizedGroup("a (b, (c))", ref i));
+			Assert.Equal(9, i);
+		}
+
+		[Fact]
 		public void FillAppliesFilterSortAndSqlEvents()
 		{
 			C1ExpressTable table = Table("customers");
@@ -78,6 +87,14 @@ namespace C1.Data.Tests
 			Assert.Equal("table after", seen[3]);
 			DataTable rows = table.ExpressConnection.DbTables[0].DataSet.GetExportDataSet().Tables[0];
 			Assert.Equal(new object[] {"Alice", "Bob"}, new[] {rows.Rows[0]["name"], rows.Rows[1]["name"]});
+
+			// A table still initializing has no table view yet; its BeforeFill handler runs all the same.
+			C1ExpressTable pending = new C1ExpressTable();
+			pending.BeginInit();
+			pending.ConnectionComponent = table.ExpressConnection;
+			pending.BeforeFill += delegate {seen.Add("pending before");};
+			table.ExpressConnection.Fill();
+			Assert.Contains("pending before", seen);
 		}
 
 		[Fact]

@@ -157,9 +157,15 @@ namespace C1.Data.Tests
 			TableViewCollection views = C1ExpressDesignTimeHelper.Schema(connection).DataSetDefs[0].TableViews;
 			Assert.Equal(customers.TableViewName, views[0].Name);
 			Assert.Equal(1, views.Count);
+			int moves = 0;
+			customers.CurrentRowChanged += delegate {moves++;};
 			customers.Dispose();
 			Assert.Equal(0, views.Count);
 			Assert.Equal(0, connection.ExpressTables.Count);
+
+			// A new table over the freed view name moves; the disposed one hears nothing.
+			new BindingContext()[new C1ExpressTable {ConnectionComponent = connection, DbTableName = "customers"}].Position = 1;
+			Assert.Equal(0, moves);
 		}
 	}
 }

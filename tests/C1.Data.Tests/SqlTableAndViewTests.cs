@@ -37,6 +37,10 @@ namespace C1.Data.Tests
 			Assert.Equal("", table.DbTableName);
 			Assert.Equal(new[] {"id", "name"}, new[] {table.Fields[0].Name, table.Fields[1].Name});
 			Assert.Equal(2, List(table).Count);
+			int moves = 0;
+			table.CurrentRowChanged += delegate {moves++;};
+			new System.Windows.Forms.BindingContext()[table].Position = 1;
+			Assert.Equal(1, moves);
 
 			C1ExpressTable procedure = new C1ExpressTable {ConnectionString = Db.OleDb, SelectCommandType = CommandTypeEnum.StoredProcedure};
 			procedure.SelectCommandText = "big_orders";

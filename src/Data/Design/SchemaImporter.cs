@@ -877,12 +877,10 @@ namespace C1.Data.Design
 									object[] restrictions = new object[] { odbc.Database };
 									DataTable dataTable = odbc.GetOleDbSchemaTable(OleDbSchemaGuid.Procedure_Parameters, restrictions);
 									// An empty result for the current database falls back to the
-									// unrestricted rowset. The unrestricted Procedures rowset has
-									// no parameter columns, so reading them throws, and the
-									// enclosing catch then leaves the command without parameters.
+									// unrestricted rowset.
 									if (dataTable.Rows.Count == 0)
 									{
-										dataTable = odbc.GetOleDbSchemaTable(OleDbSchemaGuid.Procedures, new object[0]);
+										dataTable = odbc.GetOleDbSchemaTable(OleDbSchemaGuid.Procedure_Parameters, new object[0]);
 									}
 
 									foreach (DataRow row in dataTable.Rows)
@@ -927,12 +925,10 @@ namespace C1.Data.Design
 													{
 														// One parameter without a position clears the order
 														// list, and all parameters are then added in read
-														// order. Later rows call order.Add on null, which
-														// throws, and the catch below drops the remaining
-														// parameters.
+														// order.
 														order = null;
 													}
-													else
+													else if (order != null)
 													{
 														int intOrder = Convert.ToInt32(val, System.Globalization.CultureInfo.InvariantCulture);
 														order.Add(intOrder);
@@ -1037,7 +1033,7 @@ namespace C1.Data.Design
 													{
 														order = null;
 													}
-													else
+													else if (order != null)
 													{
 														int intOrder = Convert.ToInt32(val, System.Globalization.CultureInfo.InvariantCulture);
 														order.Add(intOrder);
@@ -1117,7 +1113,7 @@ namespace C1.Data.Design
 											{
 												order = null;
 											}
-											else
+											else if (order != null)
 											{
 												int intOrder = Convert.ToInt32(val, System.Globalization.CultureInfo.InvariantCulture);
 												order.Add(intOrder);

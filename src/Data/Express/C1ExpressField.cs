@@ -515,8 +515,8 @@ namespace C1.Data.Express
 		[System.ComponentModel.DefaultValue(false)]
 		public bool UpdateIgnore
 		{
-			// Without a database field these report the declared defaults: false for Ignore and
-			// Refresh, true for Locate, IfModified for Set.
+			// Without a database field these report the declared defaults: false for Ignore, true
+			// for Locate and Refresh, IfModified for Set.
 			get {return this.DbField != null && this.DbField.UpdateIgnore;}
 			set
 			{
@@ -553,7 +553,7 @@ namespace C1.Data.Express
 		[System.ComponentModel.DefaultValue(true)]
 		public bool UpdateRefresh
 		{
-			get {return this.DbField != null && this.DbField.UpdateRefresh;}
+			get {return this.DbField == null || this.DbField.UpdateRefresh;}
 			set
 			{
 				DbTableField field = DbField;

@@ -155,8 +155,10 @@ namespace C1.Data.Express
 				}
 
 				// The table always disposes its own default connection, even when it is currently
-				// attached to a shared ConnectionComponent, which it does not dispose but leaves.
+				// attached to a shared ConnectionComponent, which it does not dispose but leaves,
+				// with the shared data set's events.
 				expressConnection.RemoveTable(this);
+				ExpressDataSet = null;
 				defaultExpressConnection.Dispose();
 
 				if (License != null)
@@ -604,9 +606,8 @@ namespace C1.Data.Express
 				// user has possibly changed fillFilter value in the BeforeFill handler
 				// add filter property if it is filled
 				addedConditionIndex = AddFillFilter(e.Filter);
-				// tableView is non-null here only if TableView was found above; if no view exists
-				// and a BeforeFill handler is attached, this line dereferences null.
-				tableView.FillSort = this.fillSort;
+				if (tableView != null)
+					tableView.FillSort = this.fillSort;
 			}
 		}
 		
@@ -678,9 +679,9 @@ namespace C1.Data.Express
 
 		private void OnCurrentRowChangedInternal(object sender, CurrentRowChangedEventArgs e)
 		{
-			// The data set raises row changes for all its tables; only those whose table name
+			// The data set raises row changes for all its tables; only those whose table view name
 			// matches this one, ignoring case, are forwarded.
-			if (string.Compare(e.TableName, DbTableName, true) == 0)
+			if (string.Compare(e.TableViewName, TableViewName, true) == 0)
 				OnCurrentRowChanged(e);
 		}
 

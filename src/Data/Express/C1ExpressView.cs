@@ -58,9 +58,10 @@ namespace C1.Data.Express
                 // remove from collection of all navigators.
                 lock (typeof(C1.Data.Express.C1ExpressTable))
                 {
-                    // Only design-time views are ever added in SetTable, so only those are removed
-                    // here; the lock is the same one taken in SetTable and SetupExpressTable.
-                    if (DesignMode && DesignViews != null && DesignViews.Contains(this))
+                    // Only design-time views are ever added in SetTable; the site may already be
+                    // gone here, so membership alone decides. The lock is the same one taken in
+                    // SetTable and SetupExpressTable.
+                    if (DesignViews != null && DesignViews.Contains(this))
                         DesignViews.Remove(this);
                 }
 
