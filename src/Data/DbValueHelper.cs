@@ -44,8 +44,7 @@ namespace C1.Data
 				// Numbers are taken as ticks; if the conversion fails, o is left unchanged.
 				try
 				{
-					object o1 = Convert.ToInt64(o,CultureInfo.InvariantCulture);
-					o = TimeSpan.FromTicks((long)o1);
+					o = TimeSpan.FromTicks(Convert.ToInt64(o,CultureInfo.InvariantCulture));
 				}
 				catch
 				{

@@ -52,13 +52,13 @@ namespace C1.Data
 			if (baseName.Length==0) baseName = "Unnamed";
 			s = baseName;
 			bool makeUnique = true;
-			int nn = 0;
+			int counter = 0;
 			// Loops until no existing value matches ignoring case and any handler accepts the
 			// name; each retry appends a counter, e.g. "Name1", "Name2".
 			while(makeUnique)
 			{
 				makeUnique = false;
-				bool forceEqualName = false;
+				bool useHandlerName = false;
 				if (existingValues!=null)
 					foreach(string value in existingValues)
 						if (string.Compare(value,s,true,CultureInfo.InvariantCulture)==0)
@@ -67,21 +67,21 @@ namespace C1.Data
 				// names the list does not hold.
 				if (!makeUnique && _conflictDetected!=null)
 				{
-					NameConflictEventArgs e = new NameConflictEventArgs(s,_userData,nn==0);
+					NameConflictEventArgs e = new NameConflictEventArgs(s,_userData,counter==0);
 					_conflictDetected(this,e);
 					makeUnique = ! e.Accepted;
 					// Only on the first attempt may the handler supply its own name. If it differs
 					// from the current one, that name is tried unchanged on the next pass instead
 					// of a numbered one.
-					if (makeUnique && nn==0)
+					if (makeUnique && counter==0)
 					{
-						forceEqualName = string.Compare(s,e.Name,true,
+						useHandlerName = string.Compare(s,e.Name,true,
 							CultureInfo.InvariantCulture)!=0;
 						s = e.Name;
 					}
 				}
-				if (makeUnique && !forceEqualName)
-					s = baseName + (++nn).ToString(CultureInfo.InvariantCulture);
+				if (makeUnique && !useHandlerName)
+					s = baseName + (++counter).ToString(CultureInfo.InvariantCulture);
 			}
 			return s;
 		}
@@ -159,8 +159,8 @@ namespace C1.Data
 			int start = k;
 			bool isBracketed = s[k]=='[';
 			if (isBracketed) k++;
-			int end = -1;
-			bool endReached = true;
+			int lastWordStart = -1;
+			bool afterWhitespace = true;
 			bool finished = false;
 			while (!finished && k<s.Length)
 			{
@@ -183,16 +183,15 @@ namespace C1.Data
 				bool isId = IsIdentifierPart(t);
 				if (!isBracketed && !isId && !isWh)
 					break;
-				// end records where the last word starts, so the text after it can be tested as
-				// the direction keyword.
+				// The text from the last word's start can then be tested as the direction keyword.
 				if (isId)
-					if (endReached)
-						end = k;
-				endReached = isWh;
+					if (afterWhitespace)
+						lastWordStart = k;
+				afterWhitespace = isWh;
 				result += t;
 				k++;
 			}
-			string dirstring = "";
+			string direction = "";
 			if (isBracketed)
 			{
 				if (finished)
@@ -200,19 +199,19 @@ namespace C1.Data
 					k = SkipWhitespace(s,k);
 					while (k<s.Length && IsIdentifierPart(s[k]))
 					{
-						dirstring += s[k];
+						direction += s[k];
 						k++;
 					}
 				}
 			}
 			else
-			if (end>start) dirstring = s.Substring(end,k-end).Trim();
-			isDesc = String.Compare(dirstring,"DESC",true)==0;
-			bool isAsc = !isDesc && String.Compare(dirstring,"ASC",true)==0;
+			if (lastWordStart>start) direction = s.Substring(lastWordStart,k-lastWordStart).Trim();
+			isDesc = String.Compare(direction,"DESC",true)==0;
+			bool isAsc = !isDesc && String.Compare(direction,"ASC",true)==0;
 			result = result.Trim();
 			if (isDesc || isAsc)
 				if (!isBracketed)
-					result = result.Substring(0,result.Length-dirstring.Length).Trim();
+					result = result.Substring(0,result.Length-direction.Length).Trim();
 			return result;
 		}
 
@@ -248,11 +247,11 @@ namespace C1.Data
 		{
 			if (s.IndexOf(left)!=-1 || s.IndexOf('.')!=-1)
 				return;
-			bool removeOk = !forceBrackets;
-			for (int i = 0; removeOk && i<s.Length; i++)
+			bool isPlainIdentifier = !forceBrackets;
+			for (int i = 0; isPlainIdentifier && i<s.Length; i++)
 				if ((i==0 && !IsIdentifierStart(s[0])) || !IsIdentifierPart(s[i]))
-					removeOk = false;
-			if (!removeOk)
+					isPlainIdentifier = false;
+			if (!isPlainIdentifier)
 				s = left+s+right;
 		}
 
@@ -261,10 +260,10 @@ namespace C1.Data
 			string ret = "";
 			for (int i=0; i<s.Length; i++)
 			{
-				bool next = IsIdentifierPart(s[i]);
+				bool isPart = IsIdentifierPart(s[i]);
 				// Invalid characters become "_", except a leading one, which is dropped. A name
 				// left starting with a digit gets a leading "_".
-				if (!next)
+				if (!isPart)
 				{
 					if (i>0)
 						ret += '_';

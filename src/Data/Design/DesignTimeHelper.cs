@@ -19,9 +19,9 @@ namespace C1.Data.Design
 		public static void UpdateAdapterTableMappings(IDbDataAdapter adapter, DbTable table)
 		{
 			ITableMappingCollection mappings = adapter.TableMappings;
-			if (mappings.Contains("Table"))
-				mappings.RemoveAt("Table");
-			ITableMapping mapping = mappings.Add("Table", table.Name);
+			if (mappings.Contains(DbDataAdapter.DefaultSourceTableName))
+				mappings.RemoveAt(DbDataAdapter.DefaultSourceTableName);
+			ITableMapping mapping = mappings.Add(DbDataAdapter.DefaultSourceTableName, table.Name);
 			foreach (TableField f in table.Fields)
 			{
 				DbTableField df = f as DbTableField;

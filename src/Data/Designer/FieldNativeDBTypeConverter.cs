@@ -74,7 +74,7 @@ namespace C1.Data.Designer
 		public override bool GetStandardValuesExclusive(ITypeDescriptorContext context)
 		{
 			// Free typing is allowed only when no enum is known to list the valid codes.
-			return this.GetEnumType(context) != null ? true : false;
+			return this.GetEnumType(context) != null;
 		}
 		
 		public override TypeConverter.StandardValuesCollection GetStandardValues(ITypeDescriptorContext context)
@@ -84,7 +84,7 @@ namespace C1.Data.Designer
 			Type enumType = this.GetEnumType(context);
 			if (enumType != null)
 				al.AddRange(Enum.GetValues(enumType));
-			return new TypeConverter.StandardValuesCollection((ICollection)al);
+			return new TypeConverter.StandardValuesCollection(al);
 		}
 
 		private Type GetEnumType(ITypeDescriptorContext context)

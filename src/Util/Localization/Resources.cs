@@ -12,18 +12,18 @@ namespace C1.Util.Localization
         /// Holds the lookup key until the first read of Description; null means the lookup has
         /// already run.
         /// </summary>
-        private string __Key;
+        private string pendingKey;
 
         public LocalizedDescriptionAttribute(string key)
         {
-            __Key = key;
+            pendingKey = key;
             // The key doubles as the fallback description until a lookup succeeds.
             DescriptionValue = key;
         }
 
         public LocalizedDescriptionAttribute(string key, string description)
         {
-            __Key = key;
+            pendingKey = key;
             DescriptionValue = description;
         }
 
@@ -34,17 +34,17 @@ namespace C1.Util.Localization
         {
             get
             {
-                if (__Key != null)
+                if (pendingKey != null)
                 {
                     // GetString hands the key back when it has no translation.
-                    string value = Localizer.GetString(__Key);
-                    if (value != null && value != __Key)
+                    string value = Localizer.GetString(pendingKey);
+                    if (value != null && value != pendingKey)
                     {
                         DescriptionValue = value;
                     }
                     // Cleared even when no translation is found, so the lookup runs at most once
                     // per instance and a miss keeps the fallback text.
-                    __Key = null;
+                    pendingKey = null;
                 }
                 return base.Description;
             }
