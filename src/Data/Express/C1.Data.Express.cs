@@ -165,7 +165,7 @@ namespace C1.Data.Express
             // previous pointers, but it doesn't matter since the name is always the same)
             if (Schema.DataSetDefs.Count != 0)
             {
-                fController.DataSetDef = ((Diagram)Schema.DataSetDefs[0]).Name;
+                fController.DataSetDef = Schema.DataSetDefs[0].Name;
                 Schema.DataSetDefs[0].FieldDefaults = fieldDefaults;
             }                  
         }
@@ -209,7 +209,7 @@ namespace C1.Data.Express
             // Relations are loaded only once (_initRelations) and only when every table view in
             // the diagram has a registered express table. Until then the relation parents and
             // children may not exist yet.
-            if ((ExpressTablesArray.Count == ((Diagram)Schema.DataSetDefs[0]).TableViews.Count) && !_initRelations)
+            if ((ExpressTablesArray.Count == Schema.DataSetDefs[0].TableViews.Count) && !_initRelations)
             {
                 LoadRelations();
             }
@@ -349,10 +349,10 @@ namespace C1.Data.Express
                 if ((_isReady && tbl.IsInitialized) || tbl.OwnConnection == this)
                 {
                     // add a new TableView
-                    TableView tableView = new TableView((Diagram)Schema.DataSetDefs[0], Schema.Tables[tbl.SchemaTableName]);
+                    TableView tableView = new TableView(Schema.DataSetDefs[0], Schema.Tables[tbl.SchemaTableName]);
                     // The name is made unique among existing table views, using the table view
                     // name plus "_" as the base for generated alternatives.
-                    tableView.Name = C1.Data.SchemaObjects.Schema.GetUniqueName(((Diagram)Schema.DataSetDefs[0]).TableViews, tbl.TableViewName + "_", tbl.TableViewName);
+                    tableView.Name = C1.Data.SchemaObjects.Schema.GetUniqueName(Schema.DataSetDefs[0].TableViews, tbl.TableViewName + "_", tbl.TableViewName);
                     tbl.SetDiagramEntityName(tableView.Name);
                 }
 
@@ -366,10 +366,10 @@ namespace C1.Data.Express
             {
                 _expressTables.Remove(tbl);
                 // Removing a table that has no matching table view only drops it from the list.
-                var index = ((Diagram)Schema.DataSetDefs[0]).TableViews.IndexOf(tbl.TableViewName);
+                var index = Schema.DataSetDefs[0].TableViews.IndexOf(tbl.TableViewName);
                 if (index > -1)
                 {
-                    ((Diagram)Schema.DataSetDefs[0]).TableViews.RemoveAt(index);
+                    Schema.DataSetDefs[0].TableViews.RemoveAt(index);
                 }
             }
         }
@@ -478,9 +478,9 @@ namespace C1.Data.Express
             }
 
             // bind relations
-            for (int i = 0; i < ((Diagram)C1SchemaObject.DataSetDefs[0]).ViewRelations.Count; i++)
+            for (int i = 0; i < C1SchemaObject.DataSetDefs[0].ViewRelations.Count; i++)
             {
-                ViewRelation dbr = ((Diagram)C1SchemaObject.DataSetDefs[0]).ViewRelations[i];
+                ViewRelation dbr = C1SchemaObject.DataSetDefs[0].ViewRelations[i];
                 // View relations without a parent or child view are skipped.
                 if (dbr.Parent != null && dbr.Child != null)
                 {
@@ -739,18 +739,18 @@ namespace C1.Data.Express
             return status;
         }
 
-        internal DataSetEventStatusEnum RaiseGenerateSqlWithCommands(TableView tableView, FilterConditions filterConds, DataSetEventStatusEnum status, ref object Command, ref string Sql, string baseSchemaName, string mainTableName, string mainTableAliasName, string joinedTableName)
+        internal DataSetEventStatusEnum RaiseGenerateSqlWithCommands(TableView tableView, FilterConditions filterConds, DataSetEventStatusEnum status, ref object command, ref string sql, string clauseFields, string clauseFrom, string clauseWhere, string clauseOrderBy)
         {
             C1ExpressTable exTable = C1ExpressServices.GetExpressTableByTableView(this, tableView);
             if (exTable != null)
             {
                 // Handlers may replace the command and SQL, but the returned status is always the
                 // incoming one.
-                ExpressGenerateSqlEventArgs arg = new ExpressGenerateSqlEventArgs(tableView, filterConds, status, Command, Sql,
-                    baseSchemaName, mainTableName, mainTableAliasName, joinedTableName);
+                ExpressGenerateSqlEventArgs arg = new ExpressGenerateSqlEventArgs(tableView, filterConds, status, command, sql,
+                    clauseFields, clauseFrom, clauseWhere, clauseOrderBy);
                 exTable.RaiseAfterGenerateSql(arg);
-                Command = arg.Command;
-                Sql = arg.Sql;
+                command = arg.Command;
+                sql = arg.Sql;
             }
             return status;
         }
@@ -1315,22 +1315,22 @@ namespace C1.Data.Express
                 {
                     return;
                 }
-                MemoryStream workerMemStreamReader = new MemoryStream();
-                StreamWriter writer = new StreamWriter(workerMemStreamReader);
+                MemoryStream workerMemStreamWriter = new MemoryStream();
+                StreamWriter writer = new StreamWriter(workerMemStreamWriter);
                 writer.Write(value);
                 writer.Close();
 
                 // The buffer may carry zero bytes past the written XML. The deserializer reads the
                 // full buffer copy.
-                MemoryStream workerMemStreamWriter = new MemoryStream(workerMemStreamReader.GetBuffer());
-                workerMemStreamReader.Close();
+                MemoryStream workerMemStreamReader = new MemoryStream(workerMemStreamWriter.GetBuffer());
+                workerMemStreamWriter.Close();
                 Serializer ser = new Serializer();
-                SerializedExpressRelations relations = (SerializedExpressRelations)ser.Deserialize(workerMemStreamWriter, typeof(SerializedExpressRelations));
+                SerializedExpressRelations relations = (SerializedExpressRelations)ser.Deserialize(workerMemStreamReader, typeof(SerializedExpressRelations));
                 // A result with no relations keeps the previous list.
                 if (relations != null && relations.Relations != null)
                     this.serializedRelations = relations.Relations;
 
-                workerMemStreamWriter.Close();
+                workerMemStreamReader.Close();
             }
 
         }

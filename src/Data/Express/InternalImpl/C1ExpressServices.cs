@@ -206,7 +206,7 @@ namespace C1.Data.Express.InternalImpl
 			// by name or by object identity.
 			for(int i=0; i<schema.Relations.Count; )
 			{
-				bool needToRemove = false;
+				bool isUsed = false;
 				C1.Data.SchemaObjects.Relation r = schema.Relations[i];
 
 				for(int j=0; j<schema.Tables.Count; j++)
@@ -219,11 +219,11 @@ namespace C1.Data.Express.InternalImpl
 						{
 							if (ctable.CompositeTableDef.ViewRelations[k].Relation == r)
 							{
-								needToRemove = true;
+								isUsed = true;
 								break;
 							}
 						}
-						if(needToRemove == true) 
+						if(isUsed) 
 							break;
 					}
 				}
@@ -232,17 +232,17 @@ namespace C1.Data.Express.InternalImpl
 				{
 					if(conn.Relations[j].SchemaRelationName == r.Name)
 					{
-						needToRemove = true;
+						isUsed = true;
 						break;
 					}
 					if(conn.Relations[j].GetSchemaRelation() == r)
 					{
-						needToRemove = true;
+						isUsed = true;
 						break;
 					}
 				}
 
-				if(needToRemove == false)
+				if(!isUsed)
 				{
 					schema.Relations.RemoveAt(i);
 					// After RemoveAt, the same index already holds the next relation, so the index
@@ -499,13 +499,13 @@ namespace C1.Data.Express.InternalImpl
 				{
 					if(destRelation.Parent != null && destRelation.Child != null && srcRelation.Joins[i].ParentField != null && srcRelation.Joins[i].ChildField != null)
 					{
-						C1.Data.SchemaObjects.TableField tffparent = destRelation.Parent.Fields[srcRelation.Joins[i].ParentField.Name];
-						C1.Data.SchemaObjects.TableField tffchild = destRelation.Child.Fields[srcRelation.Joins[i].ChildField.Name];
-						if(tffparent != null && tffchild != null)
+						C1.Data.SchemaObjects.TableField parentField = destRelation.Parent.Fields[srcRelation.Joins[i].ParentField.Name];
+						C1.Data.SchemaObjects.TableField childField = destRelation.Child.Fields[srcRelation.Joins[i].ChildField.Name];
+						if(parentField != null && childField != null)
 						{
 							C1.Data.SchemaObjects.JoinCondition jc = new C1.Data.SchemaObjects.JoinCondition(destRelation.Joins);
-							jc.ParentField = tffparent;
-							jc.ChildField = tffchild;
+							jc.ParentField = parentField;
+							jc.ChildField = childField;
 						}
 					}
 				}
@@ -646,11 +646,11 @@ namespace C1.Data.Express.InternalImpl
 				// table field, the given field included. Example: if two express fields map to the
 				// key column, ct is 2 and the result is false. Other key fields mapped to
 				// different columns do not affect the result.
-				C1.Data.SchemaObjects.TableField tffs = field.ViewField.TableField;
+				C1.Data.SchemaObjects.TableField keyTableField = field.ViewField.TableField;
 				int ct = 0;
 				for(int i=0; i<field.Table.Fields.Count; i++)
 				{
-					if(field.Table.Fields[i].ViewField.TableField ==  tffs)
+					if(field.Table.Fields[i].ViewField.TableField ==  keyTableField)
 					{
 						ct++;
 					}
