@@ -67,9 +67,8 @@ namespace C1.Data.Express
 		internal void RemoveViewField()
 		{
 			int index = Table.TableView.Fields.IndexOf(ViewField);
-			// The CollectionBase cast reaches RemoveAt; a view field that is already gone is
-			// ignored.
-			if(index > -1) ((System.Collections.CollectionBase)Table.TableView.Fields).RemoveAt(index); 
+			// A view field that is already gone is ignored.
+			if(index > -1) Table.TableView.Fields.RemoveAt(index); 
 		}
 
 		internal void BindViewField(TableViewField viewfld)
@@ -228,10 +227,10 @@ namespace C1.Data.Express
 					// chosen table.
 					if(dbTblName.Length != 0 && ViewField.TableField == null)
 					{
-						TableView tableView = ((Diagram)(ct.CompositeTableDef)).TableViews[dbTblName];
+						TableView tableView = ct.CompositeTableDef.TableViews[dbTblName];
 						if(tableView == null) throw new Exception(ExpressMessages.InvalidDatabaseTableNameMessage);
 						// Hidden related fields cannot be mapped, just as unknown columns cannot.
-						if(tableView.Fields[value] == null || C1DataSchemaManager.IsHiddenRelatedField((Field)tableView.Fields[value])) throw new Exception(ExpressMessages.InvalidFieldNameMessage);
+						if(tableView.Fields[value] == null || C1DataSchemaManager.IsHiddenRelatedField(tableView.Fields[value])) throw new Exception(ExpressMessages.InvalidFieldNameMessage);
 						CompositeTableField compField = new CompositeTableField(ct);
 						// The composite field name is made unique in the composite, e.g. "ID"
 						// becomes "ID_1" when "ID" exists.
@@ -695,7 +694,7 @@ namespace C1.Data.Express
 		/// <param name="index">Zero-based index at which member copying should begin.</param>
 		public void CopyTo(C1ExpressField[] array, int index) 
 		{
-			((System.Collections.ICollection)List).CopyTo(array, index);
+			List.CopyTo(array, index);
 		}
 
 		/// <summary>

@@ -257,7 +257,7 @@ namespace C1.Data.Express
 			// Relations are loaded once, when the last table sharing the connection finishes
 			// initializing. For example, with 3 table views in the diagram, only the third table's
 			// EndInit triggers LoadRelations.
-			if (expressConnection.ExpressTablesArray.Count == ((Diagram)Schema.DataSetDefs[0]).TableViews.Count &&
+			if (expressConnection.ExpressTablesArray.Count == Schema.DataSetDefs[0].TableViews.Count &&
 				!expressConnection.RelationsLoaded) 
 				expressConnection.LoadRelations();
 
@@ -341,8 +341,7 @@ namespace C1.Data.Express
 				suggestedName = "CompositeTable";
 			else
 			{
-				suggestedName = DbTableName;
-				suggestedName = IdentifierHelper.ToIdentifier(suggestedName);
+				suggestedName = IdentifierHelper.ToIdentifier(DbTableName);
 			}
 
 			TableView tableView = TableView;
@@ -364,10 +363,10 @@ namespace C1.Data.Express
 		/// </summary>
 		private void RefreshTable(string sqlString)
 		{
-			DbTable retDbTable = C1ExpressServices.RefreshSqlTable(this, sqlString, false);
+			DbTable sqlTable = C1ExpressServices.RefreshSqlTable(this, sqlString, false);
 
-			retDbTable.SelectCommandText = sqlString;
-			C1ExpressServices.RefreshTableView(this, retDbTable);
+			sqlTable.SelectCommandText = sqlString;
+			C1ExpressServices.RefreshTableView(this, sqlTable);
 			
 			// Fields are fetched from the database only for non-empty text. At design time this
 			// needs a connection string and the user's consent, and a failure is reported instead
@@ -376,8 +375,7 @@ namespace C1.Data.Express
 			{
 				if (HasConnectionString && DesignMode)
 				{
-					DialogResult result = DialogResult.Yes;						
-					result = MessageBox.Show(ExpressMessages.RetrieveFieldsConfirmMessage, 
+					DialogResult result = MessageBox.Show(ExpressMessages.RetrieveFieldsConfirmMessage, 
 						ExpressMessages.ProductName, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
 
 					if (result == DialogResult.Yes)
@@ -617,7 +615,7 @@ namespace C1.Data.Express
 		/// is empty or nothing was added. For example, with 2 existing conditions and no match, it
 		/// adds at index 2 and returns 2.
 		/// </summary>
-		private int AddFillFilter(FilterConditions filterCondition)
+		private int AddFillFilter(FilterConditions filterConditions)
 		{
 			if (this.fillFilter.Length == 0)
 				return -1;
@@ -625,7 +623,7 @@ namespace C1.Data.Express
 			TableView tableView = TableView;
 			int addedItemIndex = -1;
 			bool hasFilter = false;
-			foreach (FilterCondition condition in filterCondition)
+			foreach (FilterCondition condition in filterConditions)
 				if (condition.TableView == tableView &&
 					condition.ConditionText == this.fillFilter)
 				{
@@ -635,8 +633,8 @@ namespace C1.Data.Express
 
 			if (!hasFilter)
 			{
-				addedItemIndex = filterCondition.Count;
-				filterCondition.Add(new FilterCondition(tableView, this.fillFilter));
+				addedItemIndex = filterConditions.Count;
+				filterConditions.Add(new FilterCondition(tableView, this.fillFilter));
 			}
 
 			return addedItemIndex;
@@ -739,7 +737,7 @@ namespace C1.Data.Express
 				Table oldSchemaTable = Schema.Tables[lastSchemaTableName];
 				C1ExpressConnection oldConnection = expressConnection;
 
-				SchemaObjects.Schema designTimeSchemaLarge = 
+				SchemaObjects.Schema targetSchema = 
 					value == null ? defaultExpressConnection.Schema : value.Schema;
 
 				SchemaObjects.ConnectionTypeEnum connType = value == null ? 
@@ -747,14 +745,14 @@ namespace C1.Data.Express
 				
 				bool newSchemaObjectFetched = false; 
 				TableView newView = null;
-				Table newSimpleTable = null;
+				Table newSchemaTable = null;
 
 				// The schema is carried over only when initialization is complete. During
 				// BeginInit/EndInit the serialized state is being applied, so the connection is
 				// swapped without re-importing or clearing anything.
 				if (initialized)
 				{
-					Design.SchemaImporter importer = new Design.SchemaImporter(designTimeSchemaLarge, connType);
+					Design.SchemaImporter importer = new Design.SchemaImporter(targetSchema, connType);
 
 					ArrayList tableNamesArray = new ArrayList();
 					if (oldSchemaTable is DbTable)
@@ -764,41 +762,41 @@ namespace C1.Data.Express
 							tableNamesArray.Add(((DbTable)oldSchemaTable).Name);
 							importer.Open(value.ConnectionString, false, tableNamesArray);
 
-							newSimpleTable = C1ExpressServices
-								.RefreshSimpleTable(designTimeSchemaLarge, importer, lastSchemaTableName);
+							newSchemaTable = C1ExpressServices
+								.RefreshSimpleTable(targetSchema, importer, lastSchemaTableName);
 						}
 						else
-							newSimpleTable = C1ExpressServices
-								.CopyTable(oldSchemaTable, designTimeSchemaLarge);
+							newSchemaTable = C1ExpressServices
+								.CopyTable(oldSchemaTable, targetSchema);
 
-						newSchemaObjectFetched = newSimpleTable != null;
+						newSchemaObjectFetched = newSchemaTable != null;
 					}
 					else if (oldSchemaTable is CompositeTable)
 					{
-						CompositeTable comlexSchemaTable = (CompositeTable)oldSchemaTable;
+						CompositeTable oldCompositeTable = (CompositeTable)oldSchemaTable;
 						newSchemaObjectFetched = true;
 
 						if (value != null)
 						{
-							for (int i = 0; i < ((Diagram)comlexSchemaTable.CompositeTableDef).TableViews.Count; i++)
-								tableNamesArray.Add(((Diagram)comlexSchemaTable.CompositeTableDef).TableViews[i].Name);
+							for (int i = 0; i < oldCompositeTable.CompositeTableDef.TableViews.Count; i++)
+								tableNamesArray.Add(oldCompositeTable.CompositeTableDef.TableViews[i].Name);
 
 							importer.Open(value.ConnectionString, false, tableNamesArray);
 							
-							SchemaObjects.Table retSchemaObjectPlus;
-							for (int i = 0; i < ((Diagram)comlexSchemaTable.CompositeTableDef).TableViews.Count; i++)
+							SchemaObjects.Table importedTable;
+							for (int i = 0; i < oldCompositeTable.CompositeTableDef.TableViews.Count; i++)
 							{
-								retSchemaObjectPlus = null;
+								importedTable = null;
 
 								// Each member view of the composite table must be re-imported from
 								// the new connection; if any one fails, the whole move is treated
 								// as not fetched and the fields are cleared further down.
-								string tableName = ((Diagram)comlexSchemaTable.CompositeTableDef).TableViews[i].Name;
+								string tableName = oldCompositeTable.CompositeTableDef.TableViews[i].Name;
 
-								retSchemaObjectPlus = C1ExpressServices
-									.RefreshSimpleTable(designTimeSchemaLarge, importer, tableName);
+								importedTable = C1ExpressServices
+									.RefreshSimpleTable(targetSchema, importer, tableName);
 
-								if (retSchemaObjectPlus == null)
+								if (importedTable == null)
 								{
 									newSchemaObjectFetched = false;
 									break;
@@ -806,12 +804,12 @@ namespace C1.Data.Express
 							}
 
 							if (newSchemaObjectFetched)
-								newSimpleTable = C1ExpressServices
-									.CopyTable(oldSchemaTable, designTimeSchemaLarge);
+								newSchemaTable = C1ExpressServices
+									.CopyTable(oldSchemaTable, targetSchema);
 						}
 						else
-							newSimpleTable = C1ExpressServices
-								.CopyTable(oldSchemaTable, designTimeSchemaLarge);
+							newSchemaTable = C1ExpressServices
+								.CopyTable(oldSchemaTable, targetSchema);
 					}
 
 					if (newSchemaObjectFetched)
@@ -819,10 +817,10 @@ namespace C1.Data.Express
 						// The rebuilt view is staged in the target diagram so that the current
 						// view's settings can be copied onto it before the table leaves the old
 						// connection, which is when the old TableView stops being reachable.
-						newView = new TableView((((Diagram)designTimeSchemaLarge.DataSetDefs[0])), null);
+						newView = new TableView(targetSchema.DataSetDefs[0], null);
 
 						C1ExpressServices
-							.CopyTableView(this.TableView, newView, newSimpleTable);
+							.CopyTableView(this.TableView, newView, newSchemaTable);
 					}
 				}
 				
@@ -853,17 +851,17 @@ namespace C1.Data.Express
 					{
 						C1ExpressServices
 							.CopyTableView(newView, curTableView);
-						RefreshCompositeTable((CompositeTable)newSimpleTable);
+						RefreshCompositeTable((CompositeTable)newSchemaTable);
 					}
 
 					// The staging view has served its purpose once its contents are copied into
 					// the live view, so it is removed to keep it out of the diagram.
-					int delViewIndex = ((Diagram)designTimeSchemaLarge.DataSetDefs[0]).TableViews.IndexOf(newView);
+					int delViewIndex = targetSchema.DataSetDefs[0].TableViews.IndexOf(newView);
 					if (delViewIndex > -1)
 						newView.Diagram.TableViews.RemoveAt(delViewIndex);
 
-					if (newSimpleTable != null)
-						lastSchemaTableName = newSimpleTable.Name;
+					if (newSchemaTable != null)
+						lastSchemaTableName = newSchemaTable.Name;
 
 					RefreshFields();
 				}
@@ -904,7 +902,7 @@ namespace C1.Data.Express
 			{
 				// Uniqueness is enforced only after initialization. While deserializing, a clash
 				// is tolerated, because other views may not have been renamed yet.
-				string uniqueName = Schema.GetUniqueName(((Diagram)Schema.DataSetDefs[0]).TableViews, 
+				string uniqueName = Schema.GetUniqueName(Schema.DataSetDefs[0].TableViews, 
 					value + "_", value, TableView);
 
 				if (uniqueName != value && initialized)
@@ -1180,10 +1178,10 @@ namespace C1.Data.Express
 				Design.SchemaImporter importer = 
 					new Design.SchemaImporter(Schema, ConnectionType);
 
-				ArrayList tableViewNames = new ArrayList();
-				tableViewNames.Add(value);
+				ArrayList tableNames = new ArrayList();
+				tableNames.Add(value);
 
-				importer.Open(InternalConnectionString, false, tableViewNames);
+				importer.Open(InternalConnectionString, false, tableNames);
 
 				DbTable refreshedDbTable = 
 					C1ExpressServices.RefreshSimpleTable(Schema, importer, value);
@@ -1204,8 +1202,7 @@ namespace C1.Data.Express
 
 				if (HasConnectionString && DesignMode)
 				{
-					DialogResult result = DialogResult.Yes;						
-					result = MessageBox.Show(ExpressMessages.RetrieveFieldsConfirmMessage, 
+					DialogResult result = MessageBox.Show(ExpressMessages.RetrieveFieldsConfirmMessage, 
 						ExpressMessages.ProductName, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
 
 					if (result == DialogResult.Yes)
@@ -1456,7 +1453,7 @@ namespace C1.Data.Express
 			{
 				// The view is looked up by name in the first diagram, so renaming
 				// DiagramEntityName without renaming the view makes this return null.
-				return ((Diagram)Schema.DataSetDefs[0]).TableViews[base.DiagramEntityName];
+				return Schema.DataSetDefs[0].TableViews[base.DiagramEntityName];
 			}
 		}
 
