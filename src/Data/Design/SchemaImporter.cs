@@ -33,7 +33,7 @@ namespace C1.Data.Design
 			_selectedTables = new StringCollection();
 			_internalDataSet = new DataSet("internalUseOnly");
 			_internalDataSet.Locale = System.Globalization.CultureInfo.CurrentCulture;
-			_relationTypes.InitializeTableTypes(connectionType);
+			_tableTypes.InitializeTableTypes(connectionType);
 		}
 
 		private Schema _schema;
@@ -46,7 +46,7 @@ namespace C1.Data.Design
 		private DataSet _internalDataSet;
 		private Hashtable _foreignKeysInfo = new Hashtable();
 		private ArrayList _importedTablesInfo = new ArrayList();
-		private SchemaImporter.TableTypeOptionCollection _relationTypes = new SchemaImporter.TableTypeOptionCollection();
+		private SchemaImporter.TableTypeOptionCollection _tableTypes = new SchemaImporter.TableTypeOptionCollection();
 		private ArrayList _importedTables = new ArrayList();
 		private Connection _connection = null;
 
@@ -170,7 +170,7 @@ namespace C1.Data.Design
 			// Case-insensitive checks keep keys the caller already wrote. Only missing user,
 			// password and timeout settings are appended.
 			string upperConnText = connStr.ToUpper(System.Globalization.CultureInfo.InvariantCulture);
-			string oleDbConnString = connStr;
+			string connStringToOpen = connStr;
 
 			// Append userId/password when the user specified them in the dialog
 			if (_userId != null && _userId.Length != 0)
@@ -179,7 +179,7 @@ namespace C1.Data.Design
 				{
 					if (upperConnText.IndexOf("USERNAME=") == -1)
 					{
-						oleDbConnString += ";username=" + _userId;
+						connStringToOpen += ";username=" + _userId;
 						connStr += ";username=" + _userId;
 					}
 				}
@@ -187,14 +187,14 @@ namespace C1.Data.Design
 				{
 					if (upperConnText.IndexOf("USER ID=") == -1)
 					{
-						oleDbConnString += ";User ID=" + _userId;
+						connStringToOpen += ";User ID=" + _userId;
 						connStr += ";User ID=" + _userId;
 					}
 				}
 			}
 			if (upperConnText.IndexOf("PASSWORD=") == -1 && _password != null && _password.Length != 0)
 			{
-				oleDbConnString += ";Password=" + _password;
+				connStringToOpen += ";Password=" + _password;
 				// The caller's string gets the password masked as one '*' per character, for
 				// example "abc" becomes "***". The real password goes only into the string that is
 				// opened.
@@ -207,11 +207,11 @@ namespace C1.Data.Design
 			// A negative timeout means "do not add one".
 			if (upperConnText.IndexOf("CONNECTION TIMEOUT=") == -1 && connTimeout >= 0)
 			{
-				oleDbConnString += ";Connection Timeout=" + connTimeout.ToString(System.Globalization.CultureInfo.InvariantCulture);
+				connStringToOpen += ";Connection Timeout=" + connTimeout.ToString(System.Globalization.CultureInfo.InvariantCulture);
 				connStr += ";Connection Timeout=" + connTimeout.ToString(System.Globalization.CultureInfo.InvariantCulture);
 			}
 
-			this.Open(oleDbConnString);
+			this.Open(connStringToOpen);
 		}
 
 		/// <exclude/>
@@ -268,7 +268,7 @@ namespace C1.Data.Design
 			// type is skipped.
 			if (type == "SYSTEM TABLE" || type == "SYSTEM VIEW" || type == "ACCESS TABLE") return false;
 
-			int i = _relationTypes.IndexOfTableType(type);
+			int i = _tableTypes.IndexOfTableType(type);
 			if (i == -1)
 			{
 				if (type == "LINK")
@@ -279,7 +279,7 @@ namespace C1.Data.Design
 			}
 			else
 			{
-				return _relationTypes[i].IsImported;
+				return _tableTypes[i].IsImported;
 			}
 		}
 
@@ -302,7 +302,7 @@ namespace C1.Data.Design
 			_importedTables.Clear();
 			for (int i = 0; i < _selectedTables.Count; i++)
 			{
-				DbTable table = new DbTable(_schema, (C1DataRow)null);
+				DbTable table = new DbTable(_schema, null);
 				// The schema name gets a unique suffix when the table name is already taken.
 				// DbTableName keeps the database name, which the DbTableName extended property may
 				// replace with an owner-qualified form.
@@ -336,10 +336,10 @@ namespace C1.Data.Design
 					bool childFound = false;
 					foreach (DbTable item in _importedTables)
 					{
-						string childTableName = item.DbTableName;
-						if (string.Compare(childTableName, info.parentTableName, true, System.Globalization.CultureInfo.InvariantCulture) == 0)
+						string importedName = item.DbTableName;
+						if (string.Compare(importedName, info.parentTableName, true, System.Globalization.CultureInfo.InvariantCulture) == 0)
 							parentFound = true;
-						if (string.Compare(childTableName, info.childTableName, true, System.Globalization.CultureInfo.InvariantCulture) == 0)
+						if (string.Compare(importedName, info.childTableName, true, System.Globalization.CultureInfo.InvariantCulture) == 0)
 							childFound = true;
 						// Once both ends are found the scan can stop early.
 						if (parentFound) if (childFound) break;
@@ -871,16 +871,16 @@ namespace C1.Data.Design
 						switch (t.Connection.ConnectionType)
 						{
 							case ConnectionTypeEnum.OleDBConnection:
-								OleDbConnection odbc = t.Connection.DbConnection as OleDbConnection;
-								if (odbc != null)
+								OleDbConnection oleDbConn = t.Connection.DbConnection as OleDbConnection;
+								if (oleDbConn != null)
 								{
-									object[] restrictions = new object[] { odbc.Database };
-									DataTable dataTable = odbc.GetOleDbSchemaTable(OleDbSchemaGuid.Procedure_Parameters, restrictions);
+									object[] restrictions = new object[] { oleDbConn.Database };
+									DataTable dataTable = oleDbConn.GetOleDbSchemaTable(OleDbSchemaGuid.Procedure_Parameters, restrictions);
 									// An empty result for the current database falls back to the
 									// unrestricted rowset.
 									if (dataTable.Rows.Count == 0)
 									{
-										dataTable = odbc.GetOleDbSchemaTable(OleDbSchemaGuid.Procedure_Parameters, new object[0]);
+										dataTable = oleDbConn.GetOleDbSchemaTable(OleDbSchemaGuid.Procedure_Parameters, new object[0]);
 									}
 
 									foreach (DataRow row in dataTable.Rows)
@@ -1076,13 +1076,13 @@ namespace C1.Data.Design
 											{
 												par.ParameterName = val.ToString();
 											}
-											object val2 = currParamRow["ParamDataType"];
-											object val3 = currParamRow["ParamSubtype"];
-											if (val2 != null && val3 != null && !Convert.IsDBNull(val2) && !Convert.IsDBNull(val3))
+											object dataTypeVal = currParamRow["ParamDataType"];
+											object subtypeVal = currParamRow["ParamSubtype"];
+											if (dataTypeVal != null && subtypeVal != null && !Convert.IsDBNull(dataTypeVal) && !Convert.IsDBNull(subtypeVal))
 											{
-												Int16 i16 = (Int16)val2, i162 = (Int16)val3;
-												Type sType = ConvertBDPTypeToNativeType(i16, i162);
-												t.Connection.SetNativeDBType(par, i16, sType);
+												Int16 dataType = (Int16)dataTypeVal, subType = (Int16)subtypeVal;
+												Type sType = ConvertBDPTypeToNativeType(dataType, subType);
+												t.Connection.SetNativeDBType(par, dataType, sType);
 											}
 											if (paramType == BdpServices.BdpParamType.Input)
 											{
@@ -1242,8 +1242,8 @@ namespace C1.Data.Design
 				}
 				else
 				{
-					ArrayList tipTableName = new ArrayList();
-					tipTableName.Add(t.DbTableName);
+					ArrayList tableNames = new ArrayList();
+					tableNames.Add(t.DbTableName);
 
 					SchemaImporter schemaImporter = new SchemaImporter(t.Schema, t.Connection.ConnectionType);
 					// Every table type is enabled so the table is found whether it is a table, a
@@ -1256,7 +1256,7 @@ namespace C1.Data.Design
 
 					// The one-entry list limits the lookup to this table. It also skips relation
 					// gathering, which Open does when a list is passed.
-					schemaImporter.Open(t.Connection.ConnectionString, false, tipTableName);
+					schemaImporter.Open(t.Connection.ConnectionString, false, tableNames);
 					schemaImporter.ImportTableStructure(t, t.DbTableName);
 				}
 			}
@@ -1268,7 +1268,7 @@ namespace C1.Data.Design
 
 
 		/// <summary>
-		/// The return value is ignored at every call site shown here.
+		/// Trims the NUL characters that pad a name; returns whether any were trimmed.
 		/// </summary>
 		private static bool RemoveNullChar(ref string str)
 		{
@@ -1343,10 +1343,10 @@ namespace C1.Data.Design
 
 		private void GetTablesOleDb(Connection conn, bool tableNamesOnly, ArrayList onlyTheseTables)
 		{
-			OleDbConnection odbc = conn.DbConnection as OleDbConnection;
-			if (odbc == null) return;
+			OleDbConnection oleDbConn = conn.DbConnection as OleDbConnection;
+			if (oleDbConn == null) return;
 
-			DataTable dataTable = odbc.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, new object[0]);
+			DataTable dataTable = oleDbConn.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, new object[0]);
 			int nameCol = dataTable.Columns.IndexOf("TABLE_NAME");
 			if (nameCol < 0) return;
 			int typeCol = dataTable.Columns.IndexOf("TABLE_TYPE");
@@ -1361,7 +1361,7 @@ namespace C1.Data.Design
 			if (catalogCol < 0) catalogColExists = false;
 			// see if a specific schema name is filled in; in which case and only that one will be displayed (MS Access)
 			bool specificSchemaFilled = true;
-			bool iosUsed = false;
+			bool ownerFiltering = false;
 			string schemaName = "";
 			if (schemaColExists)
 			{
@@ -1383,13 +1383,13 @@ namespace C1.Data.Design
 							// when rows carry more than one distinct schema (see the next
 							// statement). When every row has the same schema, filtering would hide
 							// nothing useful, so it is switched off.
-							if (schemaStrVal == UserId) iosUsed = true;
+							if (schemaStrVal == UserId) ownerFiltering = true;
 						}
 					}
 				}
 			}
 
-			if (specificSchemaFilled) iosUsed = false;
+			if (specificSchemaFilled) ownerFiltering = false;
 
 			for (int i = 0; i < dataTable.Rows.Count; i++)
 			{
@@ -1422,7 +1422,7 @@ namespace C1.Data.Design
 				}
 
 				// ugly fix for ACCESS problem
-				if (iosUsed)
+				if (ownerFiltering)
 				{
 					if (UserId != null)
 					{
@@ -1465,7 +1465,7 @@ namespace C1.Data.Design
 								{
 									restrictions[1] = schemaNameValue;
 								}
-								DataTable columnTable = odbc.GetOleDbSchemaTable(OleDbSchemaGuid.Columns, restrictions);
+								DataTable columnTable = oleDbConn.GetOleDbSchemaTable(OleDbSchemaGuid.Columns, restrictions);
 								for (int cols = 0; cols < columnTable.Rows.Count; cols++)
 								{
 									// Column 3 is read by ordinal and is taken to be COLUMN_NAME
@@ -1581,7 +1581,7 @@ namespace C1.Data.Design
 			dataTable.Clear();
 			try
 			{
-				dataTable = odbc.GetOleDbSchemaTable(OleDbSchemaGuid.Primary_Keys, new object[0]);
+				dataTable = oleDbConn.GetOleDbSchemaTable(OleDbSchemaGuid.Primary_Keys, new object[0]);
 			}
 			catch
 			{
@@ -1606,7 +1606,7 @@ namespace C1.Data.Design
 						}
 					}
 					// ugly fix for ACCESS problem
-					if (iosUsed)
+					if (ownerFiltering)
 					{
 						if (UserId != null)
 						{
@@ -1645,7 +1645,7 @@ namespace C1.Data.Design
 			dataTable.Clear();
 			try
 			{
-				dataTable = odbc.GetOleDbSchemaTable(OleDbSchemaGuid.Foreign_Keys, new object[0]);
+				dataTable = oleDbConn.GetOleDbSchemaTable(OleDbSchemaGuid.Foreign_Keys, new object[0]);
 			}
 			catch
 			{
@@ -1671,36 +1671,33 @@ namespace C1.Data.Design
 				string childColumnName = dataTable.Rows[i][chdColCol].ToString();
 				RemoveNullChar(ref childColumnName);
 
-				string childSchemaVal = "";
 				string parentSchemaVal = "";
+				string childSchemaVal = "";
 				if (pkSchemaCol > -1 && fkSchemaCol > -1)
 				{
 					// Under owner filtering an FK is kept only when both ends lie in the user's
 					// schema.
-					if (iosUsed && UserId != null && UserId.Length != 0)
+					if (ownerFiltering && UserId != null && UserId.Length != 0)
 					{
 						object sch = dataTable.Rows[i][pkSchemaCol];
 						object fksch = dataTable.Rows[i][fkSchemaCol];
 						if (sch != null && !Convert.IsDBNull(sch))
 						{
-							// The PK schema goes into childSchemaVal and the FK schema into
-							// parentSchemaVal, and they are passed that way to FindMyTable below.
-							// Each lookup therefore gets the schema of its own side.
-							childSchemaVal = sch.ToString();
+							parentSchemaVal = sch.ToString();
 						}
 						if (fksch != null && !Convert.IsDBNull(fksch))
 						{
-							parentSchemaVal = fksch.ToString();
+							childSchemaVal = fksch.ToString();
 						}
-						if (childSchemaVal != parentSchemaVal || UserId != childSchemaVal || UserId != parentSchemaVal)
+						if (parentSchemaVal != childSchemaVal || UserId != parentSchemaVal || UserId != childSchemaVal)
 						{
 							continue;
 						}
 					}
 				}
 
-				DataTable parentTable = FindMyTable(childSchemaVal, parentTableName);
-				DataTable childTable = FindMyTable(parentSchemaVal, childTableName);
+				DataTable parentTable = FindMyTable(parentSchemaVal, parentTableName);
+				DataTable childTable = FindMyTable(childSchemaVal, childTableName);
 				if (parentTable != null)
 					if (childTable != null)
 					{
@@ -1709,30 +1706,30 @@ namespace C1.Data.Design
 						if (parCol != null)
 							if (chdCol != null)
 							{
-								string orName = "";
-								object orNameVal = null;
-								if (keyNameCol >= 0) orNameVal = dataTable.Rows[i][keyNameCol];
-								if (!DbValueHelper.IsNullOrEmpty(orNameVal))
+								string keyName = "";
+								object keyNameVal = null;
+								if (keyNameCol >= 0) keyNameVal = dataTable.Rows[i][keyNameCol];
+								if (!DbValueHelper.IsNullOrEmpty(keyNameVal))
 								{
-									orName = orNameVal.ToString();
+									keyName = keyNameVal.ToString();
 								}
 								else
 								{
 									// If the provider gives no FK_NAME, the relation is keyed by
 									// its table pair. Rows of a composite key then share one
 									// entry, and their columns are added in rowset order.
-									orName = parentTableName + " - " + childTableName;
+									keyName = parentTableName + " - " + childTableName;
 								}
 
 								// Rows with the same key name are merged, so each row of a
 								// multi-column key adds one column pair.
-								RelationInfo fkInfo = (RelationInfo)_foreignKeysInfo[orName];
+								RelationInfo fkInfo = (RelationInfo)_foreignKeysInfo[keyName];
 								if (fkInfo == null)
 								{
-									fkInfo = new RelationInfo(orName);
+									fkInfo = new RelationInfo(keyName);
 									fkInfo.parentTableName = parentTable.TableName;
 									fkInfo.childTableName = childTable.TableName;
-									_foreignKeysInfo.Add(orName, fkInfo);
+									_foreignKeysInfo.Add(keyName, fkInfo);
 								}
 								fkInfo.parentFieldNames.Add(parCol.ColumnName);
 								fkInfo.childFieldNames.Add(chdCol.ColumnName);
@@ -1743,18 +1740,18 @@ namespace C1.Data.Design
 
 		private void GetTablesSQL(Connection conn, bool tableNamesOnly, ArrayList onlyTheseTables)
 		{
-			// _relationTypes[1] is the second SQL Server option, the one for tables the user can
+			// _tableTypes[1] is the second SQL Server option, the one for tables the user can
 			// reach but does not own. When it is checked, the sysobjects/sysprotects path runs,
 			// which can see other owners' tables. Otherwise only INFORMATION_SCHEMA rows whose
 			// schema equals USER_NAME() are kept. For other connection types index 1 is the view
 			// option, but this method is only reached for SQLConnection.
-			if (_relationTypes[1].IsImported) GetTablesSQLNoTablesOnly(conn, tableNamesOnly, onlyTheseTables);
+			if (_tableTypes[1].IsImported) GetTablesSQLAccessibleByUser(conn, tableNamesOnly, onlyTheseTables);
 			else
 			{
-				SqlConnection odbc = conn.DbConnection as SqlConnection;
-				if (odbc == null) return;
+				SqlConnection sqlConn = conn.DbConnection as SqlConnection;
+				if (sqlConn == null) return;
 
-				SqlCommand userCmd = odbc.CreateCommand();
+				SqlCommand userCmd = sqlConn.CreateCommand();
 				userCmd.CommandText = "SELECT USER_NAME()";
 				// The scalar result may be DBNull, which "as string" turns into null. It is then
 				// treated as an empty string.
@@ -1762,7 +1759,7 @@ namespace C1.Data.Design
 				if (currentUser == null) currentUser = "";
 				userCmd.Dispose();
 
-				SqlCommand infoCommand = odbc.CreateCommand();
+				SqlCommand infoCommand = sqlConn.CreateCommand();
 				// Rows come sorted by type and then name, so base tables are listed before views.
 				infoCommand.CommandText = "SELECT TABLE_SCHEMA,TABLE_NAME,TABLE_TYPE FROM INFORMATION_SCHEMA.TABLES ORDER BY TABLE_TYPE,TABLE_NAME";
 				SqlDataReader reader = infoCommand.ExecuteReader();
@@ -1798,7 +1795,7 @@ namespace C1.Data.Design
 				// import whole table structure, not only table names (tableNamesOnly==false)
 				if (!tableNamesOnly)
 				{
-					SqlCommand tableCommand = odbc.CreateCommand();
+					SqlCommand tableCommand = sqlConn.CreateCommand();
 					foreach (System.Data.DataTable dt in _internalDataSet.Tables)
 					{
 						// A ']' in the table name is doubled so the bracketed identifier cannot be
@@ -1871,26 +1868,26 @@ namespace C1.Data.Design
 					}
 					tableCommand.Dispose();
 					// Get pkeys
-					SqlCommand tableConstraintsCommand = odbc.CreateCommand();
+					SqlCommand tableConstraintsCommand = sqlConn.CreateCommand();
 					tableConstraintsCommand.CommandText = "SELECT CONSTRAINT_NAME,CONSTRAINT_TYPE FROM INFORMATION_SCHEMA.TABLE_CONSTRAINTS WHERE TABLE_NAME = @TableName";
 					SqlParameter tableConstraintsParam = new System.Data.SqlClient.SqlParameter("@TableName", System.Data.SqlDbType.NVarChar, 128);
 					tableConstraintsCommand.Parameters.Add(tableConstraintsParam);
 
-					SqlCommand constraintColumnsCommand = odbc.CreateCommand();
+					SqlCommand constraintColumnsCommand = sqlConn.CreateCommand();
 					constraintColumnsCommand.CommandText = "SELECT COLUMN_NAME,CONSTRAINT_NAME FROM INFORMATION_SCHEMA.KEY_COLUMN_USAGE WHERE TABLE_NAME = @TableName";
 					SqlParameter constraintsParam = new System.Data.SqlClient.SqlParameter("@TableName", System.Data.SqlDbType.NVarChar, 128);
 					constraintColumnsCommand.Parameters.Add(constraintsParam);
 
-					bool dev1 = false;
-					bool dev2 = false;
+					bool tableConstraintsPrepared = false;
+					bool constraintColumnsPrepared = false;
 					// Prepare is called once, on the first pass, after the parameter is in place.
 					// Later tables reuse the prepared plan and change only the parameter value.
 					foreach (System.Data.DataTable dt in _internalDataSet.Tables)
 					{
-						if (dev1 == false)
+						if (tableConstraintsPrepared == false)
 						{
 							tableConstraintsCommand.Prepare();
-							dev1 = true;
+							tableConstraintsPrepared = true;
 						}
 						string pKeyConstraintName = "";
 						tableConstraintsParam.Value = dt.TableName;
@@ -1907,10 +1904,10 @@ namespace C1.Data.Design
 						}
 						constraintReader.Close();
 
-						if (dev2 == false)
+						if (constraintColumnsPrepared == false)
 						{
 							constraintColumnsCommand.Prepare();
-							dev2 = true;
+							constraintColumnsPrepared = true;
 						}
 						constraintsParam.Value = dt.TableName;
 						SqlDataReader columnsReader = constraintColumnsCommand.ExecuteReader();
@@ -1945,19 +1942,19 @@ namespace C1.Data.Design
 					{
 						// get the FK constraints
 						ArrayList constraintNames = new ArrayList();
-						ArrayList constraintNames2 = new ArrayList();
-						SqlCommand fkCommand = odbc.CreateCommand();
+						ArrayList referencedConstraintNames = new ArrayList();
+						SqlCommand fkCommand = sqlConn.CreateCommand();
 						fkCommand.CommandText = "SELECT T.CONSTRAINT_NAME,R.UNIQUE_CONSTRAINT_NAME FROM INFORMATION_SCHEMA.TABLE_CONSTRAINTS T JOIN INFORMATION_SCHEMA.REFERENTIAL_CONSTRAINTS R ON (T.CONSTRAINT_NAME = R.CONSTRAINT_NAME) WHERE T.CONSTRAINT_TYPE = 'FOREIGN KEY'";
 						SqlDataReader fkReader = fkCommand.ExecuteReader();
 						while (fkReader.Read())
 						{
 							constraintNames.Add(fkReader.GetString(0));
-							constraintNames2.Add(fkReader.GetString(1));
+							referencedConstraintNames.Add(fkReader.GetString(1));
 						}
 						fkReader.Close();
 						fkCommand.Dispose();
 
-						SqlCommand relationColumnsCommand = odbc.CreateCommand();
+						SqlCommand relationColumnsCommand = sqlConn.CreateCommand();
 						relationColumnsCommand.CommandText = "SELECT CONSTRAINT_NAME,TABLE_NAME,COLUMN_NAME,ORDINAL_POSITION FROM INFORMATION_SCHEMA.KEY_COLUMN_USAGE WHERE CONSTRAINT_NAME = @ForeignKey OR CONSTRAINT_NAME = @PrimaryKey";
 						// The column lists from constraint names are pooled across all
 						// constraints. They are matched by constraint name, so a name shared by
@@ -1967,21 +1964,21 @@ namespace C1.Data.Design
 						relationColumnsCommand.Parameters.Add(foreignKeyParam);
 						relationColumnsCommand.Parameters.Add(primaryKeyParam);
 
-						bool dev3 = false;
+						bool relationColumnsPrepared = false;
 
-						ArrayList colNames = new ArrayList();
-						ArrayList foreignTableNames = new ArrayList();
-						ArrayList colTableNames = new ArrayList();
-						ArrayList colPositions = new ArrayList();
+						ArrayList keyConstraintNames = new ArrayList();
+						ArrayList keyTableNames = new ArrayList();
+						ArrayList keyColumnNames = new ArrayList();
+						ArrayList keyPositions = new ArrayList();
 						for (int i = 0; i < constraintNames.Count; i++)
 						{
-							if (dev3 == false)
+							if (relationColumnsPrepared == false)
 							{
 								relationColumnsCommand.Prepare();
-								dev3 = true;
+								relationColumnsPrepared = true;
 							}
 							foreignKeyParam.Value = constraintNames[i];
-							primaryKeyParam.Value = constraintNames2[i];
+							primaryKeyParam.Value = referencedConstraintNames[i];
 							SqlDataReader relReader = relationColumnsCommand.ExecuteReader();
 							while (relReader.Read())
 							{
@@ -1993,15 +1990,15 @@ namespace C1.Data.Design
 									object position = relReader.GetValue(3);
 									if (position == null || Convert.IsDBNull(position))
 										continue;
-									colPositions.Add(Convert.ToInt32(position, System.Globalization.CultureInfo.InvariantCulture));
+									keyPositions.Add(Convert.ToInt32(position, System.Globalization.CultureInfo.InvariantCulture));
 								}
 								catch
 								{
 									continue;
 								}
-								colNames.Add(relReader.GetString(0));
-								foreignTableNames.Add(relReader.GetString(1));
-								colTableNames.Add(relReader.GetString(2));
+								keyConstraintNames.Add(relReader.GetString(0));
+								keyTableNames.Add(relReader.GetString(1));
+								keyColumnNames.Add(relReader.GetString(2));
 							}
 							relReader.Close();
 						}
@@ -2013,27 +2010,27 @@ namespace C1.Data.Design
 							// "1". Any earlier entry in _foreignKeysInfo with the same key would
 							// make Add throw.
 							RelationInfo fki = new RelationInfo((i).ToString(System.Globalization.CultureInfo.InvariantCulture));
-							string constName1 = constraintNames[i].ToString();
-							string constName2 = constraintNames2[i].ToString();
+							string fkConstraintName = constraintNames[i].ToString();
+							string referencedConstraintName = referencedConstraintNames[i].ToString();
 							// find all columns for each constraint, in order
 							int currentPos = 1;
 							while (true)
 							{
-								int parNameIndex = -1, childNameIndex = -1;
-								for (int j = 0; parNameIndex == -1 && j < colNames.Count; j++)
+								int fkRowIndex = -1, referencedRowIndex = -1;
+								for (int j = 0; fkRowIndex == -1 && j < keyConstraintNames.Count; j++)
 								{
 									// The position search restarts from 1 for each constraint and
 									// stops at the first gap. A constraint whose positions skip a
 									// number therefore loses its tail columns.
-									if (colNames[j].Equals(constName1) && colPositions[j].Equals(currentPos))
-										parNameIndex = j;
+									if (keyConstraintNames[j].Equals(fkConstraintName) && keyPositions[j].Equals(currentPos))
+										fkRowIndex = j;
 								}
-								if (parNameIndex != -1)
+								if (fkRowIndex != -1)
 								{
-									for (int j = 0; childNameIndex == -1 && j < colNames.Count; j++)
+									for (int j = 0; referencedRowIndex == -1 && j < keyConstraintNames.Count; j++)
 									{
-										if (colNames[j].Equals(constName2) && colPositions[j].Equals(currentPos))
-											childNameIndex = j;
+										if (keyConstraintNames[j].Equals(referencedConstraintName) && keyPositions[j].Equals(currentPos))
+											referencedRowIndex = j;
 									}
 								}
 
@@ -2041,26 +2038,26 @@ namespace C1.Data.Design
 								// whose referenced unique constraint lies on a table outside
 								// KEY_COLUMN_USAGE yields no pairs and is dropped by the Count
 								// check below.
-								if (parNameIndex == -1 || childNameIndex == -1)
+								if (fkRowIndex == -1 || referencedRowIndex == -1)
 									break; // end of TABLE_NAME fields list
 
 								// find foreign table (which "has" the foreign key)
-								string tableName = foreignTableNames[parNameIndex].ToString();
+								string tableName = keyTableNames[fkRowIndex].ToString();
 								fki.childTableName = tableName;
 								if (!_internalDataSet.Tables.Contains(tableName))
 									break; // the table was not imported
 
 								DataTable ft = _internalDataSet.Tables[tableName];
-								string childColumnName = colTableNames[parNameIndex].ToString();
+								string childColumnName = keyColumnNames[fkRowIndex].ToString();
 								if (!ft.Columns.Contains(childColumnName))
 									break; // the column was not imported
 
-								tableName = foreignTableNames[childNameIndex].ToString();
+								tableName = keyTableNames[referencedRowIndex].ToString();
 								fki.parentTableName = tableName;
 								if (!_internalDataSet.Tables.Contains(tableName))
 									break; // the table was not imported
 								DataTable pt = _internalDataSet.Tables[tableName];
-								string parentColumnName = colTableNames[childNameIndex].ToString();
+								string parentColumnName = keyColumnNames[referencedRowIndex].ToString();
 								if (!pt.Columns.Contains(parentColumnName))
 									break; // the column was not imported
 
@@ -2076,48 +2073,48 @@ namespace C1.Data.Design
 					}
 				}
 
-				odbc.Close();
-				odbc.Dispose();
+				sqlConn.Close();
+				sqlConn.Dispose();
 			}
 		}
 
-		private void GetTablesSQLNoTablesOnly(Connection conn, bool tableNamesOnly, ArrayList onlyTheseTables)
+		private void GetTablesSQLAccessibleByUser(Connection conn, bool tableNamesOnly, ArrayList onlyTheseTables)
 		{
-			SqlConnection odbc = conn.DbConnection as SqlConnection;
-			if (odbc == null) return;
+			SqlConnection sqlConn = conn.DbConnection as SqlConnection;
+			if (sqlConn == null) return;
 
-			SqlCommand userCmd = odbc.CreateCommand();
-			SqlCommand userCmd2 = odbc.CreateCommand();
+			SqlCommand userCmd = sqlConn.CreateCommand();
+			SqlCommand sysusersCmd = sqlConn.CreateCommand();
 			userCmd.CommandText = "SELECT USER_NAME()";
 			string currentUser = userCmd.ExecuteScalar() as string;
 			userCmd.Dispose();
 
-			short uid_ = -1;
-			short gid_ = -1;
+			short currentUid = -1;
+			short currentGid = -1;
 			ArrayList curUids = new ArrayList();
 
 			if (currentUser == null) currentUser = "";
-			userCmd2.CommandText = "SELECT uid, gid, name FROM sysusers WHERE (uid <> gid)";
-			SqlDataReader userReader = userCmd2.ExecuteReader();
+			sysusersCmd.CommandText = "SELECT uid, gid, name FROM sysusers WHERE (uid <> gid)";
+			SqlDataReader userReader = sysusersCmd.ExecuteReader();
 			while (userReader.Read())
 			{
 				string tmpName = userReader.GetString(2);
 				if (tmpName == currentUser)
 				{
-					uid_ = userReader.GetInt16(0);
-					gid_ = userReader.GetInt16(1);
+					currentUid = userReader.GetInt16(0);
+					currentGid = userReader.GetInt16(1);
 					break;
 				}
 			}
 			userReader.Close();
 
-			// gid_ stays -1 when the current user is not found in sysusers. In that case the -1
-			// entry matches no sysprotects uid.
-			curUids.Add(gid_);
-			SqlCommand roleCmd = odbc.CreateCommand();
-			// uid_ is a short formatted with the invariant culture, so the concatenated SQL holds
-			// only a number such as "5" or "-1".
-			roleCmd.CommandText = "SELECT memberuid, groupuid FROM sysmembers WHERE memberuid = " + uid_.ToString(System.Globalization.CultureInfo.InvariantCulture);
+			// currentGid stays -1 when the current user is not found in sysusers. In that case the
+			// -1 entry matches no sysprotects uid.
+			curUids.Add(currentGid);
+			SqlCommand roleCmd = sqlConn.CreateCommand();
+			// currentUid is a short formatted with the invariant culture, so the concatenated SQL
+			// holds only a number such as "5" or "-1".
+			roleCmd.CommandText = "SELECT memberuid, groupuid FROM sysmembers WHERE memberuid = " + currentUid.ToString(System.Globalization.CultureInfo.InvariantCulture);
 			SqlDataReader roleReader = roleCmd.ExecuteReader();
 			short roleID;
 			while (roleReader.Read())
@@ -2128,12 +2125,12 @@ namespace C1.Data.Design
 			roleReader.Close();
 			roleCmd.Dispose();
 
-			SqlCommand infoCommand = odbc.CreateCommand();
+			SqlCommand infoCommand = sqlConn.CreateCommand();
 			infoCommand.CommandText = "SELECT name, type, uid, id FROM sysobjects";
 			SqlDataReader reader = infoCommand.ExecuteReader();
-			StringCollection colTableNames = new StringCollection();
-			ArrayList uidsList = new ArrayList();
-			ArrayList idsList = new ArrayList();
+			StringCollection objectNames = new StringCollection();
+			ArrayList objectUids = new ArrayList();
+			ArrayList objectIds = new ArrayList();
 			string objectName;
 			string objectKind;
 			short objectUid;
@@ -2152,35 +2149,35 @@ namespace C1.Data.Design
 				{
 					if (!(objectName == "dtproperties" && objectKind == "TABLE"))
 					{
-						colTableNames.Add(objectName);
-						uidsList.Add(objectUid);
-						idsList.Add(objectId);
+						objectNames.Add(objectName);
+						objectUids.Add(objectUid);
+						objectIds.Add(objectId);
 					}
 				}
 			}
 			reader.Close();
 			infoCommand.Dispose();
 
-			for (int i = 0; i < colTableNames.Count; i++)
+			for (int i = 0; i < objectNames.Count; i++)
 			{
-				string tblName = colTableNames[i];
-				short uid = (short)uidsList[i];
-				int id = (int)idsList[i];
-				userCmd2.CommandText = "SELECT name from sysusers WHERE uid = " + uid.ToString(System.Globalization.CultureInfo.InvariantCulture);
-				string myUserName = currentUser;
-				object scalarValue = userCmd2.ExecuteScalar();
-				if (scalarValue != null) myUserName = scalarValue.ToString();
+				string tblName = objectNames[i];
+				short uid = (short)objectUids[i];
+				int id = (int)objectIds[i];
+				sysusersCmd.CommandText = "SELECT name from sysusers WHERE uid = " + uid.ToString(System.Globalization.CultureInfo.InvariantCulture);
+				string ownerName = currentUser;
+				object scalarValue = sysusersCmd.ExecuteScalar();
+				if (scalarValue != null) ownerName = scalarValue.ToString();
 
 				bool importIt = true;
-				// uid_ equal to 1 is treated as seeing every object. Any other user sees only
-				// their own objects, unless a sysprotects row found below grants access.
-				if (uid_ != 1 && uid != uid_)
+				// currentUid equal to 1 is treated as seeing every object. Any other user sees
+				// only their own objects, unless a sysprotects row found below grants access.
+				if (currentUid != 1 && uid != currentUid)
 				{
 					importIt = false;
 
-					SqlCommand userCmd3 = odbc.CreateCommand();
-					userCmd3.CommandText = "SELECT id, uid, action, protecttype, grantor FROM sysprotects WHERE id = " + id;
-					SqlDataReader protReader = userCmd3.ExecuteReader();
+					SqlCommand sysprotectsCmd = sqlConn.CreateCommand();
+					sysprotectsCmd.CommandText = "SELECT id, uid, action, protecttype, grantor FROM sysprotects WHERE id = " + id;
+					SqlDataReader protReader = sysprotectsCmd.ExecuteReader();
 
 					bool userGranted = false;
 					bool userDenied = false;
@@ -2196,10 +2193,10 @@ namespace C1.Data.Design
 						// into account.
 						if (prot_grantor == uid)
 						{
-							bool uidChecks = false;
+							bool isCurrentUserOrGroup = false;
 							for (int j = 0; j < curUids.Count; j++)
 							{
-								if ((short)curUids[j] == prot_uid) uidChecks = true;
+								if ((short)curUids[j] == prot_uid) isCurrentUserOrGroup = true;
 							}
 
 							// The action and protect-type codes are compared as raw sysprotects
@@ -2209,24 +2206,24 @@ namespace C1.Data.Design
 							{
 								if (prot_protecttype.Equals((byte)206))
 								{
-									if (uidChecks)
+									if (isCurrentUserOrGroup)
 										groupDenied = true;
 								}
 								if (prot_protecttype.Equals((byte)204) || prot_protecttype.Equals((byte)205))
 								{
-									if (uidChecks)
+									if (isCurrentUserOrGroup)
 										groupGranted = true;
 								}
-								if (prot_protecttype.Equals((byte)206) && prot_uid == uid_) userDenied = true;
+								if (prot_protecttype.Equals((byte)206) && prot_uid == currentUid) userDenied = true;
 								if (prot_protecttype.Equals((byte)204) || prot_protecttype.Equals((byte)205))
 								{
-									if (prot_uid == uid_) userGranted = true;
+									if (prot_uid == currentUid) userGranted = true;
 								}
 							}
 						}
 					}
 					protReader.Close();
-					userCmd3.Dispose();
+					sysprotectsCmd.Dispose();
 
 					if (groupGranted && !groupDenied && !userDenied) importIt = true;
 					if (userGranted && !userDenied) importIt = true;
@@ -2243,16 +2240,16 @@ namespace C1.Data.Design
 							// owners are shown as "Orders (sales)" and queried as
 							// "[sales].[Orders]", with ']' doubled to "]]" so a bracket in the
 							// name cannot end the identifier early.
-							dt.ExtendedProperties.Add("PublishedName", myUserName.Equals(currentUser) ? tblName : tblName + " (" + myUserName + ")");
-							dt.ExtendedProperties.Add("FormattedName", myUserName.Equals(currentUser) ? "[" + tblName.Replace("]", "]]") + "]" : "[" + myUserName.Replace("]", "]]") + "].[" + tblName.Replace("]", "]]") + "]");
-							if (!myUserName.Equals(currentUser))
+							dt.ExtendedProperties.Add("PublishedName", ownerName.Equals(currentUser) ? tblName : tblName + " (" + ownerName + ")");
+							dt.ExtendedProperties.Add("FormattedName", ownerName.Equals(currentUser) ? "[" + tblName.Replace("]", "]]") + "]" : "[" + ownerName.Replace("]", "]]") + "].[" + tblName.Replace("]", "]]") + "]");
+							if (!ownerName.Equals(currentUser))
 							{
 								IdentifierHelper.QualifyIdentifier(ref tblName, conn.SqlInfo.LeftNameQuotationMark, conn.SqlInfo.RightNameQuotationMark, false);
 							}
 							// The owner is bracketed here without doubling any ']'. DbTableName is
 							// what the relation step compares against, so it must be built the
 							// same way for every table.
-							dt.ExtendedProperties.Add("DbTableName", myUserName.Equals(currentUser) ? tblName : "[" + myUserName + "]." + tblName);
+							dt.ExtendedProperties.Add("DbTableName", ownerName.Equals(currentUser) ? tblName : "[" + ownerName + "]." + tblName);
 							dt.ExtendedProperties.Add("TableID", id);
 						}
 					}
@@ -2262,7 +2259,7 @@ namespace C1.Data.Design
 			// import whole table structure, not only table names (tableNamesOnly==false)
 			if (!tableNamesOnly)
 			{
-				SqlCommand tableCommand = odbc.CreateCommand();
+				SqlCommand tableCommand = sqlConn.CreateCommand();
 				foreach (System.Data.DataTable dt in _internalDataSet.Tables)
 				{
 					// FormattedName exists only on tables added by this method. Every table in
@@ -2335,7 +2332,7 @@ namespace C1.Data.Design
 				}
 				tableCommand.Dispose();
 
-				SqlCommand infoCommandRel = odbc.CreateCommand();
+				SqlCommand infoCommandRel = sqlConn.CreateCommand();
 				infoCommandRel.CommandText = "SELECT syscolumns.name, sysobjects.xtype FROM sysobjects JOIN sysindexes ON (sysobjects.parent_obj = sysindexes.id) JOIN sysindexkeys ON (sysindexes.id = sysindexkeys.id AND sysindexkeys.indid = sysindexes.indid) JOIN syscolumns ON (syscolumns.colid = sysindexkeys.colid AND syscolumns.id = sysobjects.parent_obj) WHERE (sysobjects.parent_obj = @tableid AND sysobjects.name = sysindexes.name) ORDER BY sysindexkeys.colid ASC";
 				SqlParameter tableIDParam = new SqlParameter("@tableid", SqlDbType.Int);
 				infoCommandRel.Parameters.Add(tableIDParam);
@@ -2391,7 +2388,7 @@ namespace C1.Data.Design
 				if (onlyTheseTables == null && _internalDataSet.Tables.Count >= 2)
 				{
 					Hashtable constraints = new Hashtable();
-					SqlCommand infoCommandRel2 = odbc.CreateCommand();
+					SqlCommand infoCommandRel2 = sqlConn.CreateCommand();
 					// @inlist is not a real parameter. It is replaced textually below with a
 					// parenthesised list of integer table ids, such as "(101, 205)". The list is
 					// built only from int values, never from names.
@@ -2494,7 +2491,7 @@ namespace C1.Data.Design
 
 						// ok, ... the relations
 
-						SqlCommand fieldIDCommand = odbc.CreateCommand();
+						SqlCommand fieldIDCommand = sqlConn.CreateCommand();
 						fieldIDCommand.CommandText = "SELECT name FROM syscolumns WHERE id = @tableid AND colid = @columnid";
 						SqlParameter fieldIDParam1 = new SqlParameter("@tableid", SqlDbType.Int);
 						SqlParameter fieldIDParam2 = new SqlParameter("@columnid", SqlDbType.Int);
@@ -2506,37 +2503,33 @@ namespace C1.Data.Design
 						{
 							RelationInfo fki = (RelationInfo)myEnumerator.Value;
 							int idx = (int)fki.relationId;
-							// The two position maps are swapped on purpose to match the swapped
-							// meaning of fTableID and pTableID below. fTableID is looked up from
-							// parentTableName and is paired with the rkey positions. pTableID
-							// comes from childTableName and is paired with the fkey positions. The
-							// net effect is that parentFieldNames receive the referenced-table
-							// columns and childFieldNames the referencing-table columns. Changing
-							// one side without the other breaks the pairing.
-							ArrayList pkeyList = (ArrayList)fkeyPositions[idx];
-							ArrayList fkeyList = (ArrayList)pkeyPositions[idx];
+							// parentFieldNames receive the referenced table's columns (the rkey
+							// positions) and childFieldNames the referencing table's columns (the
+							// fkey positions).
+							ArrayList childColumnIds = (ArrayList)fkeyPositions[idx];
+							ArrayList parentColumnIds = (ArrayList)pkeyPositions[idx];
 
-							int fTableID = -1;
-							int pTableID = -1;
+							int parentTableId = -1;
+							int childTableId = -1;
 							for (int i = 0; i < _internalDataSet.Tables.Count; i++)
 							{
 								System.Data.DataTable dt = _internalDataSet.Tables[i];
 								// A table can match as both parent and child when it references
 								// itself. Both ids are then set from the same row.
 								if (((string)dt.ExtendedProperties["DbTableName"]).Equals(fki.parentTableName))
-									fTableID = (int)dt.ExtendedProperties["TableID"];
+									parentTableId = (int)dt.ExtendedProperties["TableID"];
 								if (((string)dt.ExtendedProperties["DbTableName"]).Equals(fki.childTableName))
-									pTableID = (int)dt.ExtendedProperties["TableID"];
+									childTableId = (int)dt.ExtendedProperties["TableID"];
 							}
 
-							fieldIDCommand.Parameters[0].Value = (object)fTableID.ToString(System.Globalization.CultureInfo.InvariantCulture);
-							// fkeyList is the rkey list taken from pkeyPositions. Its column ids
-							// are resolved against fTableID, the referenced table. An id with no
+							fieldIDCommand.Parameters[0].Value = parentTableId.ToString(System.Globalization.CultureInfo.InvariantCulture);
+							// The rkey column ids are resolved against parentTableId, the
+							// referenced table. An id with no
 							// syscolumns row is skipped, which leaves fewer parent names than
 							// child names. Import only joins as many pairs as both lists hold.
-							for (int i = 0; i < fkeyList.Count; i++)
+							for (int i = 0; i < parentColumnIds.Count; i++)
 							{
-								fieldIDCommand.Parameters[1].Value = (object)((short)fkeyList[i]).ToString(System.Globalization.CultureInfo.InvariantCulture);
+								fieldIDCommand.Parameters[1].Value = ((short)parentColumnIds[i]).ToString(System.Globalization.CultureInfo.InvariantCulture);
 								object columnname = fieldIDCommand.ExecuteScalar();
 								if (columnname != null)
 								{
@@ -2544,10 +2537,10 @@ namespace C1.Data.Design
 								}
 							}
 
-							fieldIDCommand.Parameters[0].Value = (object)pTableID.ToString(System.Globalization.CultureInfo.InvariantCulture);
-							for (int i = 0; i < pkeyList.Count; i++)
+							fieldIDCommand.Parameters[0].Value = childTableId.ToString(System.Globalization.CultureInfo.InvariantCulture);
+							for (int i = 0; i < childColumnIds.Count; i++)
 							{
-								fieldIDCommand.Parameters[1].Value = (object)((short)pkeyList[i]).ToString(System.Globalization.CultureInfo.InvariantCulture);
+								fieldIDCommand.Parameters[1].Value = ((short)childColumnIds[i]).ToString(System.Globalization.CultureInfo.InvariantCulture);
 								object columnname = fieldIDCommand.ExecuteScalar();
 								if (columnname != null)
 								{
@@ -2561,8 +2554,8 @@ namespace C1.Data.Design
 				}
 			}
 
-			odbc.Close();
-			odbc.Dispose();
+			sqlConn.Close();
+			sqlConn.Dispose();
 		}
 
 		private void GetTablesOracle(Connection conn, bool tableNamesOnly, ArrayList onlyTheseTables)
@@ -2675,33 +2668,33 @@ namespace C1.Data.Design
 				}
 				tableCommand.Dispose();
 
-				IDbCommand keyColumnsCommand = oConn.CreateCommand();
-				keyColumnsCommand.CommandText = "SELECT CONSTRAINT_NAME FROM USER_CONSTRAINTS WHERE TABLE_NAME = :p1 AND CONSTRAINT_TYPE = 'P'";
-				IDataParameter keyColumnsParam = conn.CreateParameter();
-				keyColumnsParam.ParameterName = "p1";
-				keyColumnsCommand.Parameters.Add(keyColumnsParam);
+				IDbCommand tableConstraintsCommand = oConn.CreateCommand();
+				tableConstraintsCommand.CommandText = "SELECT CONSTRAINT_NAME FROM USER_CONSTRAINTS WHERE TABLE_NAME = :p1 AND CONSTRAINT_TYPE = 'P'";
+				IDataParameter tableConstraintsParam = conn.CreateParameter();
+				tableConstraintsParam.ParameterName = "p1";
+				tableConstraintsCommand.Parameters.Add(tableConstraintsParam);
 
-				IDbCommand pkeyColumnsCommand = oConn.CreateCommand();
-				pkeyColumnsCommand.CommandText = "SELECT COLUMN_NAME,CONSTRAINT_NAME FROM USER_CONS_COLUMNS WHERE TABLE_NAME = :p1";
-				IDataParameter pkeyColumnsParam = conn.CreateParameter();
-				pkeyColumnsParam.ParameterName = "p1";
-				pkeyColumnsCommand.Parameters.Add(pkeyColumnsParam);
+				IDbCommand constraintColumnsCommand = oConn.CreateCommand();
+				constraintColumnsCommand.CommandText = "SELECT COLUMN_NAME,CONSTRAINT_NAME FROM USER_CONS_COLUMNS WHERE TABLE_NAME = :p1";
+				IDataParameter constraintsParam = conn.CreateParameter();
+				constraintsParam.ParameterName = "p1";
+				constraintColumnsCommand.Parameters.Add(constraintsParam);
 
-				bool dev1 = false;
-				bool dev2 = false;
+				bool tableConstraintsPrepared = false;
+				bool constraintColumnsPrepared = false;
 
 				foreach (System.Data.DataTable dt in _internalDataSet.Tables)
 				{
-					if (dev1 == false)
+					if (tableConstraintsPrepared == false)
 					{
-						keyColumnsCommand.Prepare();
-						dev1 = true;
+						tableConstraintsCommand.Prepare();
+						tableConstraintsPrepared = true;
 					}
 
 					string pKeyConstraintName = "";
 
-					keyColumnsParam.Value = dt.TableName;
-					IDataReader colReader = keyColumnsCommand.ExecuteReader();
+					tableConstraintsParam.Value = dt.TableName;
+					IDataReader colReader = tableConstraintsCommand.ExecuteReader();
 					while (colReader.Read())
 					{
 						// Only the first primary-key constraint name is read.
@@ -2711,13 +2704,13 @@ namespace C1.Data.Design
 					}
 					colReader.Close();
 
-					if (dev2 == false)
+					if (constraintColumnsPrepared == false)
 					{
-						pkeyColumnsCommand.Prepare();
-						dev2 = true;
+						constraintColumnsCommand.Prepare();
+						constraintColumnsPrepared = true;
 					}
-					pkeyColumnsParam.Value = dt.TableName;
-					colReader = pkeyColumnsCommand.ExecuteReader();
+					constraintsParam.Value = dt.TableName;
+					colReader = constraintColumnsCommand.ExecuteReader();
 					while (colReader.Read())
 					{
 						string currentColumnName = colReader.GetString(0);
@@ -2737,8 +2730,8 @@ namespace C1.Data.Design
 					}
 					colReader.Close();
 				}
-				keyColumnsCommand.Dispose();
-				pkeyColumnsCommand.Dispose();
+				tableConstraintsCommand.Dispose();
+				constraintColumnsCommand.Dispose();
 
 
 				// Foreign Keys - Relations... 
@@ -2746,7 +2739,7 @@ namespace C1.Data.Design
 				{
 					// get the FK constraints
 					ArrayList constraintNames = new ArrayList();
-					ArrayList constraintNames2 = new ArrayList();
+					ArrayList referencedConstraintNames = new ArrayList();
 					IDbCommand fkCommand = oConn.CreateCommand();
 					// Only FKs whose referenced constraint has the same owner are read.
 					// Cross-schema relations are not collected.
@@ -2755,7 +2748,7 @@ namespace C1.Data.Design
 					while (fkReader.Read())
 					{
 						constraintNames.Add(fkReader.GetString(0));
-						constraintNames2.Add(fkReader.GetString(1));
+						referencedConstraintNames.Add(fkReader.GetString(1));
 					}
 					fkReader.Close();
 					fkCommand.Dispose();
@@ -2769,30 +2762,30 @@ namespace C1.Data.Design
 					relationColumnsCommand.Parameters.Add(relationColumnsConstraintParam1);
 					relationColumnsCommand.Parameters.Add(relationColumnsConstraintParam2);
 
-					bool dev3 = false;
+					bool relationColumnsPrepared = false;
 
-					ArrayList colNames = new ArrayList();
-					ArrayList foreignTableNames = new ArrayList();
-					ArrayList colTableNames = new ArrayList();
-					ArrayList colPositions = new ArrayList();
+					ArrayList keyConstraintNames = new ArrayList();
+					ArrayList keyTableNames = new ArrayList();
+					ArrayList keyColumnNames = new ArrayList();
+					ArrayList keyPositions = new ArrayList();
 					for (int i = 0; i < constraintNames.Count; i++)
 					{
-						if (dev3 == false)
+						if (relationColumnsPrepared == false)
 						{
 							relationColumnsCommand.Prepare();
-							dev3 = true;
+							relationColumnsPrepared = true;
 						}
 						relationColumnsConstraintParam1.Value = constraintNames[i];
-						relationColumnsConstraintParam2.Value = constraintNames2[i];
+						relationColumnsConstraintParam2.Value = referencedConstraintNames[i];
 						IDataReader relReader = relationColumnsCommand.ExecuteReader();
 						while (relReader.Read())
 						{
-							colNames.Add(relReader.GetString(0));
-							foreignTableNames.Add(relReader.GetString(1));
-							colTableNames.Add(relReader.GetString(2));
+							keyConstraintNames.Add(relReader.GetString(0));
+							keyTableNames.Add(relReader.GetString(1));
+							keyColumnNames.Add(relReader.GetString(2));
 							// Oracle returns POSITION as a decimal. It is converted to a boxed int
 							// so the Equals checks against int currentPos below match.
-							colPositions.Add(System.Convert.ChangeType(relReader.GetDecimal(3), typeof(int), System.Globalization.CultureInfo.InvariantCulture));
+							keyPositions.Add(System.Convert.ChangeType(relReader.GetDecimal(3), typeof(int), System.Globalization.CultureInfo.InvariantCulture));
 						}
 						relReader.Close();
 					}
@@ -2801,32 +2794,32 @@ namespace C1.Data.Design
 					for (int i = 0; i < constraintNames.Count; i++)
 					{
 						RelationInfo fki = new RelationInfo((i).ToString(System.Globalization.CultureInfo.InvariantCulture));
-						string constName1 = constraintNames[i].ToString();
-						string constName2 = constraintNames2[i].ToString();
+						string fkConstraintName = constraintNames[i].ToString();
+						string referencedConstraintName = referencedConstraintNames[i].ToString();
 						// find all columns for each constraint, in order
 						int currentPos = 1;
 						while (true)
 						{
-							int parNameIndex = -1, childNameIndex = -1;
-							for (int j = 0; parNameIndex == -1 && j < colNames.Count; j++)
+							int fkRowIndex = -1, referencedRowIndex = -1;
+							for (int j = 0; fkRowIndex == -1 && j < keyConstraintNames.Count; j++)
 							{
-								if (colNames[j].Equals(constName1) && colPositions[j].Equals(currentPos))
-									parNameIndex = j;
+								if (keyConstraintNames[j].Equals(fkConstraintName) && keyPositions[j].Equals(currentPos))
+									fkRowIndex = j;
 							}
-							if (parNameIndex != -1)
+							if (fkRowIndex != -1)
 							{
-								for (int j = 0; childNameIndex == -1 && j < colNames.Count; j++)
+								for (int j = 0; referencedRowIndex == -1 && j < keyConstraintNames.Count; j++)
 								{
-									if (colNames[j].Equals(constName2) && colPositions[j].Equals(currentPos))
-										childNameIndex = j;
+									if (keyConstraintNames[j].Equals(referencedConstraintName) && keyPositions[j].Equals(currentPos))
+										referencedRowIndex = j;
 								}
 							}
 
-							if (parNameIndex == -1 || childNameIndex == -1)
+							if (fkRowIndex == -1 || referencedRowIndex == -1)
 								break; // end of TABLE_NAME fields list
 
 							// assumption: every constraint has FOREIGN KEYS AND PRIMARY KEYS
-							string tableName = foreignTableNames[parNameIndex].ToString();
+							string tableName = keyTableNames[fkRowIndex].ToString();
 							fki.childTableName = tableName;
 							if (!_internalDataSet.Tables.Contains(tableName))
 								break; // the table was not imported
@@ -2834,24 +2827,24 @@ namespace C1.Data.Design
 							// find foreign table (which "has" the foreign key)
 							DataTable ft = _internalDataSet.Tables[tableName];
 
-							string columnName = colTableNames[parNameIndex].ToString();
+							string columnName = keyColumnNames[fkRowIndex].ToString();
 							if (!ft.Columns.Contains(columnName))
 								break; // the column was not imported
 
-							tableName = foreignTableNames[childNameIndex].ToString();
+							tableName = keyTableNames[referencedRowIndex].ToString();
 							fki.parentTableName = tableName;
 							if (!_internalDataSet.Tables.Contains(tableName))
 								break; // the table was not imported
 							// get the table name object
 							DataTable pt = _internalDataSet.Tables[tableName];
-							columnName = colTableNames[childNameIndex].ToString();
+							columnName = keyColumnNames[referencedRowIndex].ToString();
 							if (!pt.Columns.Contains(columnName))
 								break; // the column was not imported
 
 							// The referenced (parent) column and the referencing (child) column
 							// are stored as one pair per position.
 							fki.parentFieldNames.Add(columnName);
-							fki.childFieldNames.Add(colTableNames[parNameIndex].ToString());
+							fki.childFieldNames.Add(keyColumnNames[fkRowIndex].ToString());
 							currentPos++;
 						}
 						if (fki.parentFieldNames.Count != 0)
@@ -3009,24 +3002,24 @@ namespace C1.Data.Design
 			{
 				System.Data.DataRow dataRow = (System.Data.DataRow)objectInfo[objInd];
 				string tblName = dataRow["TableName"].ToString();
-				string schemaName2 = dataRow["SchemaName"].ToString();
+				string schemaName = dataRow["SchemaName"].ToString();
 				string tblNameWithSchema = tblName;
-				if (schemaName2.Length > 0 && !singleSchema && UserId != schemaName2)
+				if (schemaName.Length > 0 && !singleSchema && UserId != schemaName)
 				{
 					string oldTblName = tblName;
 					string tmpLeftQM = conn.SqlInfo.LeftNameQuotationMark;
 					string tmpRightQM = conn.SqlInfo.RightNameQuotationMark;
 					IdentifierHelper.QualifyIdentifier(ref oldTblName, tmpLeftQM, tmpRightQM, false);
-					tblNameWithSchema = tmpLeftQM + schemaName2 + tmpRightQM + "." + oldTblName;
+					tblNameWithSchema = tmpLeftQM + schemaName + tmpRightQM + "." + oldTblName;
 				}
 				if (tableNamesOnly || onlyTheseTables == null || ContainsOrRelationNameContains(onlyTheseTables, tblNameWithSchema))
 				{
 					// Tables from other schemas are named "schema_table" in the dataset and "table
 					// (schema)" for display. This keeps equal names from different schemas apart.
-					string myTblName = singleSchema || UserId == schemaName2 ? tblName : schemaName2 + "_" + tblName;
+					string myTblName = singleSchema || UserId == schemaName ? tblName : schemaName + "_" + tblName;
 					DataTable dt = new DataTable();
 					dt.TableName = myTblName;
-					dt.ExtendedProperties.Add("PublishedName", singleSchema || UserId == schemaName2 ? tblName : tblName + " (" + schemaName2 + ")");
+					dt.ExtendedProperties.Add("PublishedName", singleSchema || UserId == schemaName ? tblName : tblName + " (" + schemaName + ")");
 					dt.ExtendedProperties.Add("DbTableName", tblNameWithSchema);
 					// If the name is already present, the new DataTable is not added, but its
 					// columns and keys are still filled below and then discarded.
@@ -3040,52 +3033,52 @@ namespace C1.Data.Design
 
 					for (int nn = 0; nn < columnsInfo.Rows.Count; nn++)
 					{
-						System.Data.DataRow dataRow2 = columnsInfo.Rows[nn];
+						System.Data.DataRow columnRow = columnsInfo.Rows[nn];
 						// GetColumns and GetIndices return rows from every schema, so only rows of
 						// this object's schema are used.
-						if (dataRow2["SchemaName"].ToString() != schemaName2)
+						if (columnRow["SchemaName"].ToString() != schemaName)
 							continue;
 						DataColumn dc = dt.Columns.Add();
-						dc.ColumnName = dataRow2["ColumnName"].ToString();
-						dc.DataType = ConvertBDPTypeToNativeType((Int16)dataRow2["ColumnDataType"], (Int16)dataRow2["ColumnSubtype"]);
+						dc.ColumnName = columnRow["ColumnName"].ToString();
+						dc.DataType = ConvertBDPTypeToNativeType((Int16)columnRow["ColumnDataType"], (Int16)columnRow["ColumnSubtype"]);
 
-						dc.ExtendedProperties["NativeDbType"] = Convert.ChangeType(dataRow2["ColumnDataType"], typeof(int), System.Globalization.CultureInfo.InvariantCulture);
+						dc.ExtendedProperties["NativeDbType"] = Convert.ChangeType(columnRow["ColumnDataType"], typeof(int), System.Globalization.CultureInfo.InvariantCulture);
 
-						object tr;
-						tr = dataRow2["ColumnLength"];
-						if (tr != Convert.DBNull && tr != null)
+						object columnValue;
+						columnValue = columnRow["ColumnLength"];
+						if (columnValue != Convert.DBNull && columnValue != null)
 						{
-							dc.ExtendedProperties["MaxLength"] = (int)tr;
+							dc.ExtendedProperties["MaxLength"] = (int)columnValue;
 						}
-						tr = dataRow2["ColumnNullable"];
-						if (tr != Convert.DBNull && tr != null)
+						columnValue = columnRow["ColumnNullable"];
+						if (columnValue != Convert.DBNull && columnValue != null)
 						{
-							tr = Convert.ChangeType(tr, typeof(bool), System.Globalization.CultureInfo.InvariantCulture);
-							if (tr != null)
+							columnValue = Convert.ChangeType(columnValue, typeof(bool), System.Globalization.CultureInfo.InvariantCulture);
+							if (columnValue != null)
 							{
-								dc.ExtendedProperties["Nullable"] = tr;
+								dc.ExtendedProperties["Nullable"] = columnValue;
 							}
 						}
-						tr = dataRow2["ColumnScale"];
-						if (tr != Convert.DBNull && tr != null)
+						columnValue = columnRow["ColumnScale"];
+						if (columnValue != Convert.DBNull && columnValue != null)
 						{
-							tr = Convert.ChangeType(tr, typeof(int), System.Globalization.CultureInfo.InvariantCulture);
-							if (tr != null)
+							columnValue = Convert.ChangeType(columnValue, typeof(int), System.Globalization.CultureInfo.InvariantCulture);
+							if (columnValue != null)
 							{
 								// BDP stores the scale and precision under NumericScale and
 								// NumericPrecision. AssignFieldProperties reads only Scale and
 								// Precision, so these values are not copied to fields.
-								dc.ExtendedProperties["NumericScale"] = tr;
+								dc.ExtendedProperties["NumericScale"] = columnValue;
 							}
 						}
 
-						tr = dataRow2["ColumnPrecision"];
-						if (tr != Convert.DBNull && tr != null)
+						columnValue = columnRow["ColumnPrecision"];
+						if (columnValue != Convert.DBNull && columnValue != null)
 						{
-							tr = Convert.ChangeType(tr, typeof(int), System.Globalization.CultureInfo.InvariantCulture);
-							if (tr != null)
+							columnValue = Convert.ChangeType(columnValue, typeof(int), System.Globalization.CultureInfo.InvariantCulture);
+							if (columnValue != null)
 							{
-								dc.ExtendedProperties["NumericPrecision"] = tr;
+								dc.ExtendedProperties["NumericPrecision"] = columnValue;
 							}
 						}
 					}
@@ -3095,10 +3088,10 @@ namespace C1.Data.Design
 
 					for (int nn = 0; nn < indicesInfo.Rows.Count; nn++)
 					{
-						System.Data.DataRow dataRow1 = indicesInfo.Rows[nn];
-						if (dataRow1["SchemaName"].ToString() != schemaName2)
+						System.Data.DataRow indexRow = indicesInfo.Rows[nn];
+						if (indexRow["SchemaName"].ToString() != schemaName)
 							continue;
-						string nameVal = (string)dataRow1["ColumnName"];
+						string nameVal = (string)indexRow["ColumnName"];
 						if (dt.Columns.Contains(nameVal))
 						{
 							DataColumn col = dt.Columns[nameVal];
@@ -3148,17 +3141,17 @@ namespace C1.Data.Design
 					switch (connectionType)
 					{
 						case ConnectionTypeEnum.OleDBConnection:
-							OleDbConnection odbc = conn.DbConnection as OleDbConnection;
-							if (odbc != null)
+							OleDbConnection oleDbConn = conn.DbConnection as OleDbConnection;
+							if (oleDbConn != null)
 							{
 								object[] restrictions = new object[] 
 								{ 
-									odbc.Database
+									oleDbConn.Database
 								};
-								DataTable procs = odbc.GetOleDbSchemaTable(OleDbSchemaGuid.Procedures, restrictions);
+								DataTable procs = oleDbConn.GetOleDbSchemaTable(OleDbSchemaGuid.Procedures, restrictions);
 								if (procs.Rows.Count == 0)
 								{
-									procs = odbc.GetOleDbSchemaTable(OleDbSchemaGuid.Procedures, new object[0]);
+									procs = oleDbConn.GetOleDbSchemaTable(OleDbSchemaGuid.Procedures, new object[0]);
 								}
 
 								foreach (DataRow row in procs.Rows)
@@ -3201,22 +3194,22 @@ namespace C1.Data.Design
 								IDataReader reader = infoCommand.ExecuteReader();
 								while (reader.Read())
 								{
-									string val1 = "";
-									object val = reader.GetValue(0);
-									if (!DbValueHelper.IsNullOrEmpty(val))
+									string packageName = "";
+									object packageValue = reader.GetValue(0);
+									if (!DbValueHelper.IsNullOrEmpty(packageValue))
 									{
-										val1 = val.ToString();
+										packageName = packageValue.ToString();
 									}
-									object val2 = reader.GetValue(1);
+									object objectNameValue = reader.GetValue(1);
 									// Reading stops at the first row without an object name, so
 									// later rows are not listed.
-									if (DbValueHelper.IsNullOrEmpty(val2))
+									if (DbValueHelper.IsNullOrEmpty(objectNameValue))
 										break;
-									string nsName = val2.ToString();
+									string nsName = objectNameValue.ToString();
 									// Packaged procedures are listed as "PACKAGE.PROC", which is
 									// the form GetSqlSchemaTable splits on '.'.
-									if (val1.Length != 0)
-										nsName = val1 + "." + nsName;
+									if (packageName.Length != 0)
+										nsName = packageName + "." + nsName;
 									if (sc.Contains(nsName) == false)
 									{
 										sc.Add(nsName);
@@ -3358,7 +3351,7 @@ namespace C1.Data.Design
 		{
 			get
 			{
-				return _relationTypes;
+				return _tableTypes;
 			}
 		}
 
@@ -3519,7 +3512,7 @@ namespace C1.Data.Design
 				ArrayList al = new ArrayList();
 				for (int i = 0; i < chkbox.CheckedIndices.Count; i++)
 				{
-					al.Add((object)chkbox.CheckedIndices[i]);
+					al.Add(chkbox.CheckedIndices[i]);
 				}
 				return al;
 			}
@@ -3529,29 +3522,29 @@ namespace C1.Data.Design
 				chkBox.Items.Clear();
 				if (connectionType == ConnectionTypeEnum.SQLConnection)
 				{
-					chkBox.Items.Add((object)CommonConst.strTablesOwnedByUser, true);
-					chkBox.Items.Add((object)CommonConst.strTablesAccessedByUser, false);
-					chkBox.Items.Add((object)CommonConst.strViews, false);
+					chkBox.Items.Add(CommonConst.strTablesOwnedByUser, true);
+					chkBox.Items.Add(CommonConst.strTablesAccessedByUser, false);
+					chkBox.Items.Add(CommonConst.strViews, false);
 				}
 				else
 						if (connectionType == ConnectionTypeEnum.OleDBConnection)
 				{
-					chkBox.Items.Add((object)CommonConst.strTables, true);
-					chkBox.Items.Add((object)CommonConst.strViews, false);
-					chkBox.Items.Add((object)CommonConst.strAliases, false);
+					chkBox.Items.Add(CommonConst.strTables, true);
+					chkBox.Items.Add(CommonConst.strViews, false);
+					chkBox.Items.Add(CommonConst.strAliases, false);
 				}
 				else
 						if (connectionType == ConnectionTypeEnum.MSOracleConnection || connectionType == ConnectionTypeEnum.OracleConnection)
 				{
-					chkBox.Items.Add((object)CommonConst.strTables, true);
-					chkBox.Items.Add((object)CommonConst.strViews, false);
+					chkBox.Items.Add(CommonConst.strTables, true);
+					chkBox.Items.Add(CommonConst.strViews, false);
 				}
 				else
 						if (connectionType == ConnectionTypeEnum.BorDPConnection)
 				{
-					chkBox.Items.Add((object)CommonConst.strTables, true);
-					chkBox.Items.Add((object)CommonConst.strViews, false);
-					chkBox.Items.Add((object)CommonConst.strAliases, false);
+					chkBox.Items.Add(CommonConst.strTables, true);
+					chkBox.Items.Add(CommonConst.strViews, false);
+					chkBox.Items.Add(CommonConst.strAliases, false);
 				}
 				return;
 			}
