@@ -125,13 +125,13 @@ namespace C1.Data
 			for (int c = 0; c < map.Length; c++)
 			{
 				TableViewField f = t.TableView.Fields[dt.Columns[c].ColumnName];
-				object o = null;
+				object ordinal = null;
 				DbTableField df = f == null ? null : f.TableField as DbTableField;
 				if (df != null && df.DbFieldName.Length != 0)
-					o = ordinals[df.DbFieldName];
-				if (o == null && f != null && f.TableField != null)
-					o = ordinals[f.TableField.Name];
-				map[c] = o == null ? -1 : (int)o;
+					ordinal = ordinals[df.DbFieldName];
+				if (ordinal == null && f != null && f.TableField != null)
+					ordinal = ordinals[f.TableField.Name];
+				map[c] = ordinal == null ? -1 : (int)ordinal;
 			}
 			dt.BeginLoadData();
 			try

@@ -88,9 +88,9 @@ namespace System.Data.OleDb
 
         static TTo Map<TFrom, TTo>(TFrom from)
         {
-            int a = typeof(TFrom) == typeof(OleDbType) ? 0 : 1;
+            int fromColumn = typeof(TFrom) == typeof(OleDbType) ? 0 : 1;
             for (int i = 0; i < TypeMap.GetLength(0); i++)
-                if (TypeMap[i, a].Equals(from)) return (TTo)TypeMap[i, 1 - a];
+                if (TypeMap[i, fromColumn].Equals(from)) return (TTo)TypeMap[i, 1 - fromColumn];
             throw new ArgumentOutOfRangeException("value", from, "Unsupported type.");
         }
 

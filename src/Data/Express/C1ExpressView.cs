@@ -183,12 +183,9 @@ namespace C1.Data.Express
 			string containerName = (compNames.Length >= 2 ? compNames[0] : "");
 			string tableCompName = (compNames.Length < 2 ? this._expressTableName : compNames[1]);
 
-			bool foundIt = false;
-		  
 			// related to the 'this' component:
 			if (containerName.Length == 0)
 			{
-				foundIt = true;
 				// This assumes the view is sited in a designer host; Site or the host being null
 				// would throw here.
 				IDesignerHost designerHost = this.Site.GetService(typeof(IDesignerHost)) as IDesignerHost;
@@ -239,7 +236,6 @@ namespace C1.Data.Express
 							if (containingFormName == containerName)
 							{
 								// find the table now:
-								foundIt = true;
 								for (int i = 0; i < container.Components.Count; i++)
 								{
 									IComponent comp = container.Components[i];
