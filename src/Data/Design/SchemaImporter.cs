@@ -2332,18 +2332,18 @@ namespace C1.Data.Design
 				}
 				tableCommand.Dispose();
 
-				SqlCommand infoCommandRel = sqlConn.CreateCommand();
-				infoCommandRel.CommandText = "SELECT syscolumns.name, sysobjects.xtype FROM sysobjects JOIN sysindexes ON (sysobjects.parent_obj = sysindexes.id) JOIN sysindexkeys ON (sysindexes.id = sysindexkeys.id AND sysindexkeys.indid = sysindexes.indid) JOIN syscolumns ON (syscolumns.colid = sysindexkeys.colid AND syscolumns.id = sysobjects.parent_obj) WHERE (sysobjects.parent_obj = @tableid AND sysobjects.name = sysindexes.name) ORDER BY sysindexkeys.colid ASC";
+				SqlCommand keyColumnsCommand = sqlConn.CreateCommand();
+				keyColumnsCommand.CommandText = "SELECT syscolumns.name, sysobjects.xtype FROM sysobjects JOIN sysindexes ON (sysobjects.parent_obj = sysindexes.id) JOIN sysindexkeys ON (sysindexes.id = sysindexkeys.id AND sysindexkeys.indid = sysindexes.indid) JOIN syscolumns ON (syscolumns.colid = sysindexkeys.colid AND syscolumns.id = sysobjects.parent_obj) WHERE (sysobjects.parent_obj = @tableid AND sysobjects.name = sysindexes.name) ORDER BY sysindexkeys.colid ASC";
 				SqlParameter tableIDParam = new SqlParameter("@tableid", SqlDbType.Int);
-				infoCommandRel.Parameters.Add(tableIDParam);
-				infoCommandRel.Prepare();
+				keyColumnsCommand.Parameters.Add(tableIDParam);
+				keyColumnsCommand.Prepare();
 
 				foreach (DataTable dt in _internalDataSet.Tables)
 				{
 					// TableID, like FormattedName, is added only in the loop above. A table in the
 					// dataset without it makes this cast throw.
 					tableIDParam.Value = (int)dt.ExtendedProperties["TableID"];
-					SqlDataReader colReader = infoCommandRel.ExecuteReader();
+					SqlDataReader colReader = keyColumnsCommand.ExecuteReader();
 					while (colReader.Read())
 					{
 						// The query returns index key columns of every constraint object on the
@@ -2382,17 +2382,17 @@ namespace C1.Data.Design
 					}
 					colReader.Close();
 				}
-				infoCommandRel.Dispose();
+				keyColumnsCommand.Dispose();
 
 				// Foreign Keys - Relations... 
 				if (onlyTheseTables == null && _internalDataSet.Tables.Count >= 2)
 				{
 					Hashtable constraints = new Hashtable();
-					SqlCommand infoCommandRel2 = sqlConn.CreateCommand();
+					SqlCommand fkCommand = sqlConn.CreateCommand();
 					// @inlist is not a real parameter. It is replaced textually below with a
 					// parenthesised list of integer table ids, such as "(101, 205)". The list is
 					// built only from int values, never from names.
-					infoCommandRel2.CommandText = "SELECT sysobjects.id, sysobjects.name, sysobjects.type FROM sysobjects JOIN sysreferences ON (sysobjects.id = sysreferences.constid) WHERE (sysreferences.fkeyid IN @inlist) AND (sysreferences.rkeyid IN @inlist)";
+					fkCommand.CommandText = "SELECT sysobjects.id, sysobjects.name, sysobjects.type FROM sysobjects JOIN sysreferences ON (sysobjects.id = sysreferences.constid) WHERE (sysreferences.fkeyid IN @inlist) AND (sysreferences.rkeyid IN @inlist)";
 					string parameterList = "(";
 					for (int i = 0; i < _internalDataSet.Tables.Count; i++)
 					{
@@ -2410,17 +2410,17 @@ namespace C1.Data.Design
 
 					parameterList += ")";
 
-					infoCommandRel2.CommandText = infoCommandRel2.CommandText.Replace("@inlist", parameterList);
-					SqlDataReader reader3 = infoCommandRel2.ExecuteReader();
+					fkCommand.CommandText = fkCommand.CommandText.Replace("@inlist", parameterList);
+					SqlDataReader fkReader = fkCommand.ExecuteReader();
 					Hashtable foreignKeyInfo = new Hashtable();
 					Hashtable pkeyPositions = new Hashtable();
 					Hashtable fkeyPositions = new Hashtable();
-					while (reader3.Read())
+					while (fkReader.Read())
 					{
-						if (reader3.GetString(2).Trim() == "F")
+						if (fkReader.GetString(2).Trim() == "F")
 						{
-							RelationInfo fki = new RelationInfo(reader3.GetString(1));
-							fki.relationId = reader3.GetInt32(0);
+							RelationInfo fki = new RelationInfo(fkReader.GetString(1));
+							fki.relationId = fkReader.GetInt32(0);
 							foreignKeyInfo.Add(fki.relationId, fki);
 							// Constraint names are used as the key here, and Hashtable.Add throws
 							// on a duplicate key. If two owners have a constraint with the same
@@ -2428,20 +2428,20 @@ namespace C1.Data.Design
 							_foreignKeysInfo.Add(fki.relationName, fki);
 						}
 					}
-					reader3.Close();
+					fkReader.Close();
 
-					infoCommandRel2.CommandText = "SELECT * from sysreferences WHERE constid IN @inlist";
+					fkCommand.CommandText = "SELECT * from sysreferences WHERE constid IN @inlist";
 					parameterList = "(";
 
-					System.Collections.IDictionaryEnumerator dictTest;
-					dictTest = foreignKeyInfo.GetEnumerator();
-					while (dictTest.MoveNext())
+					System.Collections.IDictionaryEnumerator fkEnumerator;
+					fkEnumerator = foreignKeyInfo.GetEnumerator();
+					while (fkEnumerator.MoveNext())
 					{
 						if (parameterList.Length > 1)
 						{
 							parameterList += ", ";
 						}
-						parameterList += ((int)dictTest.Key).ToString(System.Globalization.CultureInfo.InvariantCulture);
+						parameterList += ((int)fkEnumerator.Key).ToString(System.Globalization.CultureInfo.InvariantCulture);
 					}
 					// parameterList.Length is 1 when no "F" constraint was found, meaning it holds
 					// only "(". The second query is skipped in that case, because an empty IN list
@@ -2449,27 +2449,27 @@ namespace C1.Data.Design
 					if (parameterList.Length != 1)
 					{
 						parameterList += ")";
-						infoCommandRel2.CommandText = infoCommandRel2.CommandText.Replace("@inlist", parameterList);
+						fkCommand.CommandText = fkCommand.CommandText.Replace("@inlist", parameterList);
 
 						// Ok lets get the keys structure
-						reader3 = infoCommandRel2.ExecuteReader();
-						while (reader3.Read())
+						fkReader = fkCommand.ExecuteReader();
+						while (fkReader.Read())
 						{
-							int constantIDOrd = reader3.GetOrdinal("constid");
-							int constraintID = reader3.GetInt32(constantIDOrd);
+							int constraintIDOrd = fkReader.GetOrdinal("constid");
+							int constraintID = fkReader.GetInt32(constraintIDOrd);
 							RelationInfo fki = (RelationInfo)foreignKeyInfo[constraintID];
 
-							int keyCountOrd = reader3.GetOrdinal("keycnt");
-							int tableIDOrd = reader3.GetOrdinal("fkeyid");
-							int referencedTableIDOrd = reader3.GetOrdinal("rkeyid");
+							int keyCountOrd = fkReader.GetOrdinal("keycnt");
+							int tableIDOrd = fkReader.GetOrdinal("fkeyid");
+							int referencedTableIDOrd = fkReader.GetOrdinal("rkeyid");
 							// The constraints map is keyed by the object id of every table in the
 							// dataset. Both rkeyid and fkeyid are present because the first query
 							// restricted both ends to that id list.
-							fki.parentTableName = (string)constraints[reader3.GetInt32(referencedTableIDOrd)];
-							fki.childTableName = (string)constraints[reader3.GetInt32(tableIDOrd)];
+							fki.parentTableName = (string)constraints[fkReader.GetInt32(referencedTableIDOrd)];
+							fki.childTableName = (string)constraints[fkReader.GetInt32(tableIDOrd)];
 							ArrayList fkeyLists = new ArrayList();
 							ArrayList pkeyLists = new ArrayList();
-							short keys = reader3.GetInt16(keyCountOrd);
+							short keys = fkReader.GetInt16(keyCountOrd);
 							// sysreferences stores the key columns in numbered columns
 							// fkey1..fkeyN and rkey1..rkeyN, where N is keycnt. For example,
 							// keycnt 2 reads fkey1, rkey1, fkey2 and rkey2 in that order. The
@@ -2479,15 +2479,15 @@ namespace C1.Data.Design
 								// get the numbers here...
 								string fkeyName = "fkey" + j.ToString(System.Globalization.CultureInfo.InvariantCulture);
 								string pkeyName = "rkey" + j.ToString(System.Globalization.CultureInfo.InvariantCulture);
-								int fkeyOrd = reader3.GetOrdinal(fkeyName);
-								int pkeyOrd = reader3.GetOrdinal(pkeyName);
-								fkeyLists.Add(reader3.GetInt16(fkeyOrd));
-								pkeyLists.Add(reader3.GetInt16(pkeyOrd));
+								int fkeyOrd = fkReader.GetOrdinal(fkeyName);
+								int pkeyOrd = fkReader.GetOrdinal(pkeyName);
+								fkeyLists.Add(fkReader.GetInt16(fkeyOrd));
+								pkeyLists.Add(fkReader.GetInt16(pkeyOrd));
 							}
 							pkeyPositions.Add(constraintID, pkeyLists);
 							fkeyPositions.Add(constraintID, fkeyLists);
 						}
-						reader3.Close();
+						fkReader.Close();
 
 						// ok, ... the relations
 
@@ -2550,7 +2550,7 @@ namespace C1.Data.Design
 						}
 						fieldIDCommand.Dispose();
 					}
-					infoCommandRel2.Dispose();
+					fkCommand.Dispose();
 				}
 			}
 
@@ -3257,8 +3257,8 @@ namespace C1.Data.Design
 		/// <exclude/>
 		public void FormatTablePositions(int x, int y)
 		{
-			ArrayList _levelTables = new ArrayList();
-			ArrayList testLevelTables = new ArrayList();
+			ArrayList levelTables = new ArrayList();
+			ArrayList placedTables = new ArrayList();
 			// dX and dY are the horizontal and vertical spacing between tables. The results are
 			// not assigned to any table.
 			int dX = 190;
@@ -3280,8 +3280,8 @@ namespace C1.Data.Design
 				if (!isChild)
 				{
 					// this table will be the first level table
-					_levelTables.Add(curTable);
-					testLevelTables.Add(curTable);
+					levelTables.Add(curTable);
+					placedTables.Add(curTable);
 					// Only the first table that is not a child becomes the root. Tables not
 					// connected to it are never visited.
 					break;
@@ -3306,15 +3306,15 @@ namespace C1.Data.Design
 						Table toAdd = null;
 
 						// Tables are reached from the current level through relations in both
-						// directions. testLevelTables holds every table already placed, which
+						// directions. placedTables holds every table already placed, which
 						// stops the walk from looping on cycles.
-						if (_levelTables.IndexOf(theParent) > -1)
-							if (testLevelTables.IndexOf(theChild) == -1)
+						if (levelTables.IndexOf(theParent) > -1)
+							if (placedTables.IndexOf(theChild) == -1)
 								if (nextLevelTables.IndexOf(theChild) == -1)
 									toAdd = theChild;
 
-						if (_levelTables.IndexOf(theChild) > -1)
-							if (testLevelTables.IndexOf(theParent) == -1)
+						if (levelTables.IndexOf(theChild) > -1)
+							if (placedTables.IndexOf(theParent) == -1)
 								if (nextLevelTables.IndexOf(theParent) == -1)
 									toAdd = theParent;
 
@@ -3327,14 +3327,14 @@ namespace C1.Data.Design
 						}
 					}
 				}
-				_levelTables.Clear();
+				levelTables.Clear();
 				for (int j = 0; j < nextLevelTables.Count; j++)
 				{
-					_levelTables.Add(nextLevelTables[j]);
-					testLevelTables.Add(nextLevelTables[j]);
+					levelTables.Add(nextLevelTables[j]);
+					placedTables.Add(nextLevelTables[j]);
 				}
 			}
-			while (_levelTables.Count != 0);
+			while (levelTables.Count != 0);
 
 			return;
 		}
